@@ -1,0 +1,43 @@
+namespace ThyroWCFLibrary.Model
+{
+    public enum PropertyUnit : byte
+    {
+        VOLTAGE_V = 0,
+        CURRENT_MA = 1,
+        CURRENT_A = 2,
+        POWER_W = 3,
+        ENERGIE_WS = 4,
+        TIME_MS = 5,
+        TIME_S = 6,
+        TIME_H = 7,
+        TIME_US = 8,
+        TIME_PERIODS = 9,
+        DEGREE_EL = 10,
+        DEGREE_TEMP = 11,
+        PERCENT = 12,
+        ON_OFF = 13,
+        BITFIELD = 14,
+        NUMBER = 15,
+        RESISTANCE_OHM = 16,
+        UNDEFINED = 17,
+        FREQUENCY = 18,
+        COMBO = 19,
+        DEGREE_EL_PER_PER = 20,
+        TIME_UTC = 21,
+        BITS15_PERCENT = 22,
+        BITS15 = 23,
+        MAC = 24,
+        STRING = 25,
+        IP = 26,
+        ENERGIE_KWH = 27,
+        INFO_SELECTION = 28,
+        LINK_PUSH_P = 29,
+        LINK_PUSH_P_AI = 30,
+        LINK_PUSH_P_AVSEL = 31,
+        LINK_PUSH_P_AVSEL_AI = 32,
+        LINK_PULL_P = 33,
+        LINK_PULL_AV = 34,
+        LINK_PULL_P_AV = 35,
+        LINK_INFO = 36
+    };
+}
