@@ -20,6 +20,7 @@ namespace ThyroServiceLibrary.Management {
         public bool bVirtual { get { return m_oChannel.bVirtual; } }
 
         protected object m_oLockData = new object();
+        protected byte m_ucAddress = 0;
 
         public Port() {
         }
@@ -129,6 +130,7 @@ namespace ThyroServiceLibrary.Management {
             lock (m_oLockChannel) {
                 while (oTelegram.nRetryCounter < oTelegram.nRetryCounterMax) {
                     oTelegram.ClearTelegram();
+                    oTelegram.ucAddress = m_ucAddress;
                     oTelegramIn = m_oChannel.SendTelegram(oTelegram);
                     if (null != oTelegramIn) {
                         oReturnCode = oTelegramIn.GetStatus();
@@ -161,7 +163,7 @@ namespace ThyroServiceLibrary.Management {
             byte[] abData;
             int iFCsCount;
 
-            Telegram oTelegram = new Telegram((FC)(byte)FC.ReadFC, oLink);
+            Telegram oTelegram = new Telegram((FC)(byte)FC.READ_FUNCTION_CODES, oLink);
             oTelegram = SendTelegram(oTelegram);
             if (null == oTelegram) {
                 return null;
@@ -193,7 +195,7 @@ namespace ThyroServiceLibrary.Management {
         protected byte[] ReadDeviceNumber(Link oLink) {
             byte[] abData;
 
-            Telegram oTelegram = new Telegram((FC)(byte)FC.ReadDeviceNumber, oLink);
+            Telegram oTelegram = new Telegram((FC)(byte)FC.READ_DEVICE_NUMBER, oLink);
             oTelegram = SendTelegram(oTelegram);
             if (null == oTelegram) {
                 return null;
@@ -220,7 +222,7 @@ namespace ThyroServiceLibrary.Management {
         protected bool IsFirmwareInBootMode() {
             byte[] abData;
 
-            Telegram oTelegram = new Telegram((FC)(byte)FC.ReadFirmwareState);
+            Telegram oTelegram = new Telegram((FC)(byte)FC.BOOTLOADER_READ_STATE);
             oTelegram = SendTelegram(oTelegram);
             if (null == oTelegram) {
                 return false;
@@ -239,12 +241,12 @@ namespace ThyroServiceLibrary.Management {
             }
             FirmwareState oFirmwareState = (FirmwareState)Helper.GetIntFromArray(abData, 0);
 
-            return (0 != (oFirmwareState & FirmwareState.BootActiv));
+            return (0 != (oFirmwareState & FirmwareState.BootMode));
         }
         protected string ReadInstantName(Link oLink) {
             byte[] abData;
 
-            Telegram oTelegram = new Telegram((FC)(byte)FC.ReadInstantName, oLink);
+            Telegram oTelegram = new Telegram((FC)(byte)FC.READ_PAR_STRUCTURE, oLink);
             oTelegram = SendTelegram(oTelegram);
             if (null == oTelegram) {
                 return null;
@@ -274,11 +276,11 @@ namespace ThyroServiceLibrary.Management {
             return Helper.ByteArrayToString(aucName);
         }
         protected string ReadConnectionName(Link oLink, byte[] aucFC) {
-            if ((null == aucFC) || (0 > Array.IndexOf(aucFC, (byte)FC.ReadConnectionName))) {
+            if ((null == aucFC) || (0 > Array.IndexOf(aucFC, (byte)FC.READ_PATH_NAME))) {
                 return "";
             }
             byte[] abData;
-            Telegram oTelegram = new Telegram((FC)(byte)FC.ReadConnectionName, oLink);
+            Telegram oTelegram = new Telegram((FC)(byte)FC.READ_PATH_NAME, oLink);
             oTelegram = SendTelegram(oTelegram);
             if (null == oTelegram) {
                 return null;

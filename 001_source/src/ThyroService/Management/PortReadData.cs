@@ -17,7 +17,7 @@ namespace ThyroServiceLibrary.Management
 		{
 			if ((int)oChangeState != 0)
 			{
-				Telegram oTelegram = new Telegram(FC.ResetChangeFlags, oLink, 1, new Byte[2] { (byte)oChangeState, (byte)0 });
+				Telegram oTelegram = new Telegram(FC.DELETE_CHANGE_STATE, oLink, 1, new Byte[2] { (byte)oChangeState, (byte)0 });
 				oTelegram = SendTelegram(oTelegram);
 			}
 		}
@@ -75,7 +75,7 @@ namespace ThyroServiceLibrary.Management
 
 			//GroupSubDeviceList
 			Link oLink = new Link();
-			Telegram oTelegram = new Telegram(FC.Struct, oLink);
+			Telegram oTelegram = new Telegram(FC.READ_STRUCTURE, oLink);
 			oTelegram = SendTelegram(oTelegram);
 			if ((oTelegram == null) || oTelegram.GetStatus() != ReturnCode.OK)
 			{
@@ -193,7 +193,7 @@ namespace ThyroServiceLibrary.Management
 			SubDevice oSubDevice = new SubDevice(oInfoSubDevice, oLink, "");
 
 			// GroupParamAssemblyList
-			Telegram oTelegram = new Telegram(FC.Struct, oLink);
+			Telegram oTelegram = new Telegram(FC.READ_STRUCTURE, oLink);
 			oTelegram = SendTelegram(oTelegram);
 			if ((oTelegram == null) || oTelegram.GetStatus() != ReturnCode.OK)
 			{
@@ -287,7 +287,7 @@ namespace ThyroServiceLibrary.Management
 			uint tn;
 			InfoParamAssembly oInfoParamAssembly = new InfoParamAssembly();
 
-			Telegram oTelegram = new Telegram(FC.ParamStruct, oLink);
+			Telegram oTelegram = new Telegram(FC.READ_PAR_STRUCTURE, oLink);
 			oTelegram = SendTelegram(oTelegram);
 			if ((oTelegram == null) || oTelegram.GetStatus() != ReturnCode.OK)
 			{
@@ -361,7 +361,7 @@ namespace ThyroServiceLibrary.Management
 			object oLockData = m_oLockData;
 			Link oLink = new Link(oPA.oLink);
 
-			Telegram oTelegram = new Telegram(FC.ParamRead, oLink);
+			Telegram oTelegram = new Telegram(FC.READ_PAR_VALUE_ALL, oLink);
 			oTelegram = SendTelegram(oTelegram);
 			if ((oTelegram == null) || (oTelegram.GetStatus() != ReturnCode.OK))
 			{
@@ -439,7 +439,7 @@ namespace ThyroServiceLibrary.Management
 			do
 			{
 				aucData = Helper.GetArrayFromInt((uint)oSD.oDataLogger.ulNextEntryNo);
-				Telegram oTelegram = new Telegram(FC.Datalogger_Read, (ushort)aucData.Length, aucData);
+				Telegram oTelegram = new Telegram(FC.READ_DL_VALUE, (ushort)aucData.Length, aucData);
 				oTelegram = SendTelegram(oTelegram);
 				if (oTelegram == null)
 				{

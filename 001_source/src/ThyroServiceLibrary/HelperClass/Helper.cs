@@ -11,6 +11,7 @@ namespace ThyroServiceLibrary.HelperClass
     {
         private static CultureInfo m_oCultureInfo = CultureInfo.CreateSpecificCulture("de-DE");
         private static bool s_bCreateSource = false;
+        public const int INT32_SIZE = 4;
 
         public static byte[] StringToByteArray(string str)
         {
@@ -175,10 +176,12 @@ namespace ThyroServiceLibrary.HelperClass
 
         public static void AddServerDebugLogEntry(Exception ex, string strInfo = null)
         {
+            WriteStringToLogFile("Debug: " + strInfo + ((ex == null) ? "" : "\r\n" + ex));
         }
 
         public static void WriteStringToLogFile(string strLogMessage)
         {
+            TraceWriteLine(DateTimeToString(DateTime.Now) + " " + strLogMessage);
         }
 
 		public static void AddApplicationEventLogEntry(string strMessage, EventLogEntryType oEventLogEntryType)
@@ -228,6 +231,7 @@ namespace ThyroServiceLibrary.HelperClass
 
         public static void TraceWriteLine(string strMessage)
         {
+            Trace.WriteLine(strMessage);
         }
     }
 }

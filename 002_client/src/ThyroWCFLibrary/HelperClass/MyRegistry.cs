@@ -7,6 +7,8 @@ namespace ThyroWCFLibrary.HelperClass
     {
         private static Boolean s_bDemo;
         private static String s_strAssembly = "QUAVIRA";
+        private static String[] s_astrPortBlock = new String[0];
+        private static String[] s_astrPortUse = new String[0];
 
         static MyRegistry()
         {
@@ -56,6 +58,8 @@ namespace ThyroWCFLibrary.HelperClass
                     rkAPS = rkLocalMachine.OpenSubKey("SOFTWARE\\BriraDex");
                     if (rkAPS != null)
                     {
+                        s_astrPortBlock = (rkAPS.GetValue("PortBlock") as String[]) ?? s_astrPortBlock;
+                        s_astrPortUse = (rkAPS.GetValue("PortUse") as String[]) ?? s_astrPortUse;
                         try
                         {
                             Object oValue = rkAPS.GetValue("Assembly");
@@ -141,6 +145,16 @@ namespace ThyroWCFLibrary.HelperClass
         public static String strAssembly
         {
             get { return s_strAssembly; }
+        }
+
+        public static String[] astrPortBlock
+        {
+            get { return s_astrPortBlock; }
+        }
+
+        public static String[] astrPortUse
+        {
+            get { return s_astrPortUse; }
         }
     }
 }

@@ -522,7 +522,7 @@ namespace ThyroServiceLibrary.Management
                         }
                         else
                         {
-                            oSD.oSubDeviceChangeState &= ~ChangeState.ParamChanged;
+                            oSD.oSubDeviceChangeState &= ~ChangeState.ClearChanged;
                             m_oInform.InformSubDeviceClearChanged(m_strPortName, oLink, null);
                         }
 
@@ -649,7 +649,7 @@ namespace ThyroServiceLibrary.Management
             Telegram oTelegram;
             byte[] data;
 
-            oTelegram = new Telegram(FC.READ, oLink);
+            oTelegram = new Telegram(FC.READ_PAR_VALUE_ONE, oLink);
             oTelegram = SendTelegram(oTelegram);
 
             if (oTelegram == null)
@@ -805,7 +805,7 @@ namespace ThyroServiceLibrary.Management
             byte[] data;
             Telegram oTelegram;
 
-            oTelegram = new Telegram(FC.READ, oAVT.oLink);
+            oTelegram = new Telegram(FC.READ_PAR_VALUE_ONE, oAVT.oLink);
             oTelegram = SendTelegram(oTelegram);
             if (oTelegram == null)
             {
@@ -852,7 +852,7 @@ namespace ThyroServiceLibrary.Management
             int pos, nsize = 0;
             ulong ulValue;
 
-            oTelegram = new Telegram(FC.READ_GROUP, oAVT.oLink);
+            oTelegram = new Telegram(FC.READ_PAR_VALUE_ALL, oAVT.oLink);
             oTelegram = SendTelegram(oTelegram);
             if (oTelegram == null)
             {
@@ -934,7 +934,7 @@ namespace ThyroServiceLibrary.Management
             if ((oParam.ulValue < (ulNow - 5)) || (oParam.ulValue > (ulNow + 5)))
             {
                 byte[] data = Helper.GetArrayFromInt(ulNow);
-                Telegram oTelegram = new Telegram(FC.WRITE_PARAM,
+                Telegram oTelegram = new Telegram(FC.WRITE_PAR_VALUE_ONE,
                     oNewLink,
                     (UInt16)(byte)data.Length, data);
 

@@ -34,7 +34,7 @@ namespace ThyroServiceLibrary.Service.WCF
     [ServiceContract]
     public interface IThyroServiceCallback
     {
-        [OperationContract]
+        [OperationContract(IsOneWay = true)]
         void NewInfo(Information oInfo);
     }
 }

@@ -6,11 +6,9 @@ using System.Security.Permissions;
 using System.ServiceModel;
 using System.Collections.Generic;
 using System.Diagnostics;
-using ThyroServiceLibrary.Communication;
 using ThyroServiceLibrary.Data;
 using ThyroServiceLibrary.FirmwareFile;
 using ThyroServiceLibrary.HelperClass;
-using ThyroServiceLibrary.Registry;
 using ThyroServiceLibrary.Management;
 
 namespace ThyroServiceLibrary.Service.WCF

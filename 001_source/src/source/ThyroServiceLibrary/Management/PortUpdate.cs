@@ -57,7 +57,7 @@ namespace ThyroServiceLibrary.Management
 			Telegram oTelegram;
 			UInt32 ulId = 0;
 
-			oTelegram = new Telegram(FC.ReadFirmwareId);
+			oTelegram = new Telegram(FC.BOOTLOADER_READ_ID);
 
 			oTelegram = this.SendTelegram(oTelegram);
 			if (oTelegram == null) return ReturnCode.ComPort_NotOpen;
@@ -92,7 +92,7 @@ namespace ThyroServiceLibrary.Management
 			byte[] aucData;
 			Telegram oTelegram;
 
-			oTelegram = new Telegram(FC.ReadFirmwareStruct);
+			oTelegram = new Telegram(FC.BOOTLOADER_READ_FLASH_STRUCT);
 
 			oTelegram = this.SendTelegram(oTelegram);
 			if (oTelegram == null) return false;
@@ -118,7 +118,7 @@ namespace ThyroServiceLibrary.Management
 			byte[] aucData;
 			Telegram oTelegram;
 
-			oTelegram = new Telegram(FC.ReadFirmwareState);
+			oTelegram = new Telegram(FC.BOOTLOADER_READ_STATE);
 
 			oTelegram = this.SendTelegram(oTelegram);
 			if (oTelegram == null) return false;
@@ -149,7 +149,7 @@ namespace ThyroServiceLibrary.Management
 			aucTemp.CopyTo(aucData, 0);
 			aucData[9] = 8;
 
-			oTelegram = new Telegram(FC.ReadFirmwareDateTime, 10, aucData);
+			oTelegram = new Telegram(FC.BOOTLOADER_READ_FLASH, 10, aucData);
 
 			oTelegram = this.SendTelegram(oTelegram);
 			if (oTelegram == null) return false;
@@ -171,7 +171,7 @@ namespace ThyroServiceLibrary.Management
 		}
 
 		private ReturnCode StartBootloader()
-		{	Telegram oTelegram = new Telegram(FC.StartBootloader);
+		{	Telegram oTelegram = new Telegram(FC.START_BOOTLOADER);
 
 			oTelegram = this.SendTelegram(oTelegram);
 			if (oTelegram == null) return ReturnCode.FirmwareError;
@@ -189,7 +189,7 @@ namespace ThyroServiceLibrary.Management
 			byte[] aucData;
 			Telegram oTelegram;
 
-			oTelegram = new Telegram(FC.EraseFlash);
+			oTelegram = new Telegram(FC.BOOTLOADER_ERASE_FLASH);
 
 			oTelegram = this.SendTelegram(oTelegram);
 			if (oTelegram == null) return ReturnCode.ComPort_NotOpen;
@@ -255,7 +255,7 @@ namespace ThyroServiceLibrary.Management
 				Array.Copy(Helper.GetArrayFromShort(usLength), 0, aucTemp, 8, 2);
 				Array.Copy(aucData, 0, aucTemp, 10, usLength);
 
-				oTelegram = new Telegram(FC.WriteFirmware, (UInt16)(usLength + 10), aucTemp);
+				oTelegram = new Telegram(FC.BOOTLOADER_WRITE_FLASH, (UInt16)(usLength + 10), aucTemp);
 				oTelegram = this.SendTelegram(oTelegram);
 				if (oTelegram == null) return ReturnCode.ComPort_NotOpen;
 
@@ -303,7 +303,7 @@ namespace ThyroServiceLibrary.Management
 				Array.Copy(Helper.GetArrayFromShort(usLength), 0, aucTemp, 8, 2);
 				Array.Copy(aucData, 0, aucTemp, 10, usLength);
 
-				oTelegram = new Telegram(FC.WriteFirmware, (UInt16)(usLength + 10), aucTemp);
+				oTelegram = new Telegram(FC.BOOTLOADER_WRITE_FLASH, (UInt16)(usLength + 10), aucTemp);
 				oTelegram = this.SendTelegram(oTelegram);
 				if (oTelegram == null) return ReturnCode.ComPort_NotOpen;
 
@@ -319,7 +319,7 @@ namespace ThyroServiceLibrary.Management
 		}
 
 		private ReturnCode Reset()
-		{	Telegram oTelegram = new Telegram(FC.Reset);
+		{	Telegram oTelegram = new Telegram(FC.BOOTLOADER_RESET);
 
 			oTelegram = this.SendTelegram(oTelegram);
 			if (oTelegram == null) return ReturnCode.ComPort_NotOpen;
@@ -608,7 +608,7 @@ namespace ThyroServiceLibrary.Management
 
 			if ((oFirmware.oFirmwareState & FirmwareState.BootMode) == 0) return ReturnCode.UNKNOWN;
 
-			oTelegram = new Telegram(FC.ChangeFwIds, (UInt16)aucData.Length, aucData);
+			oTelegram = new Telegram(FC.BOOTLOADER_CHANGE_IDS, (UInt16)aucData.Length, aucData);
 
 			oTelegram = this.SendTelegram(oTelegram);
 			if (oTelegram == null) return ReturnCode.ComPort_NotOpen;
@@ -625,7 +625,7 @@ namespace ThyroServiceLibrary.Management
 			byte[] aucData;
 			Telegram oTelegram;
 
-			oTelegram = new Telegram(FC.ReadVersion);
+			oTelegram = new Telegram(FC.BOOTLOADER_READ_VERSION);
 
 			oTelegram = this.SendTelegram(oTelegram);
 			if (oTelegram == null || oTelegram.GetStatus() != ReturnCode.OK)

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Threading;
 
+using ThyroServiceLibrary.Data;
 using ThyroServiceLibrary.HelperClass;
 
 namespace ThyroServiceLibrary.Distribution

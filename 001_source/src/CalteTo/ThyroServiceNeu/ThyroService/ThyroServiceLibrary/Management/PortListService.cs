@@ -214,11 +214,11 @@ namespace ThyroServiceLibrary.Management
           strPathName = new Uri (strPathName).LocalPath;
           if (ucVersion <= 1)
           {
-            strPathName = String.Format (@"{0}\Resources\Virtual_L{1}.exe", strPathName, ucFirstSubDevice);
+            strPathName = Path.Combine (strPathName, "Resources", String.Format ("Virtual_L{0}.exe", ucFirstSubDevice));
           }
           else
           {
-            strPathName = String.Format (@"{0}\Resources\Virtual_L{1}v{2}.exe", strPathName, ucFirstSubDevice, ucVersion);
+            strPathName = Path.Combine (strPathName, "Resources", String.Format ("Virtual_L{0}v{1}.exe", ucFirstSubDevice, ucVersion));
           }
           HelperClass.Helper.WriteStringToLogFile (String.Format (@"__VirtualCanOpen File name: {0}", strPathName));
           System.IO.FileStream of = System.IO.File.OpenRead (strPathName);
