@@ -17,6 +17,11 @@ namespace ThyroServiceLibrary.HelperClass
     #region fields
     private static EventWaitHandle s_waitHandle = new AutoResetEvent (false);
     private static bool s_bContinue = true;
+
+    static TelegramLog ()
+    {
+      new Thread (ThreadLoop) { Name = "ServerTelegramLogThread", IsBackground = true }.Start ();
+    }
     class TelegramLogFile
     {
       public String m_strPort;
@@ -30,11 +35,11 @@ namespace ThyroServiceLibrary.HelperClass
         m_strPort = strPort;
         if (strPort.Contains (@"\"))
         {
-          m_strLogFile = String.Format (@"C:\Tool\TelegramLog Virtual {0}.txt", strPort.GetHashCode ());
+          m_strLogFile = Path.Combine (@"C:\Tool", String.Format ("TelegramLog Virtual {0}.txt", strPort.GetHashCode ()));
         }
         else
         {
-          m_strLogFile = String.Format (@"C:\Tool\TelegramLog {0}.txt", strPort);
+          m_strLogFile = Path.Combine (@"C:\Tool", String.Format ("TelegramLog {0}.txt", strPort));
         }
       }
     }
@@ -88,59 +93,82 @@ namespace ThyroServiceLibrary.HelperClass
     #region public
     public static void ClearAllPorts ()
     {
-      // nothing to do
+      Flush ();
+      lock (s_listLogFile)
+      {
+        s_listLogFile.Clear ();
+      }
     }
 
     public static void Flush ()
     {
-      // nothing to do
+      foreach (TelegramLogFile oTelegramLogFile in listTelegramLogFile)
+      {
+        WriteInfo (oTelegramLogFile);
+      }
     }
 
     private static String DateTimeToLog ()
     {
-      // nothing to do
-      return "";
+      return Helper.DateTimeToString (DateTime.Now);
     }
 
     public static void WriteOutput (string strPort, byte[] aucTelegram)
     {
-      // nothing to do
+      Enqueue (strPort, DateTimeToLog () + " Out: " + BitConverter.ToString (aucTelegram).Replace ("-", " "));
     }
 
     public static void AddInput (string strPort, byte ucIn)
     {
-      // nothing to do
+      TelegramLogFile oTelegramLogFile = GetLogFile (strPort);
+      lock (oTelegramLogFile.m_listIn)
+      {
+        oTelegramLogFile.m_listIn.Add (ucIn);
+      }
     }
 
     public static void WriteInput (string strPort)
     {
-      // nothing to do
+      WriteInputLine (strPort, " In:  ", false);
     }
 
     public static void WriteBuffer (string strPort)
     {
-      // nothing to do
+      WriteInputLine (strPort, " Buf: ");
     }
 
     public static void WriteInputLine (string strPort, String strStart, bool bOutNothing = true)
     {
-      // nothing to do
+      TelegramLogFile oTelegramLogFile = GetLogFile (strPort);
+      byte[] aucIn;
+      lock (oTelegramLogFile.m_listIn)
+      {
+        aucIn = oTelegramLogFile.m_listIn.ToArray ();
+        oTelegramLogFile.m_listIn.Clear ();
+      }
+      if (aucIn.Length > 0 || !bOutNothing)
+      {
+        Enqueue (strPort, DateTimeToLog () + strStart + BitConverter.ToString (aucIn).Replace ("-", " "));
+      }
     }
 
     public static void WriteError (string strPort, string strText)
     {
-      // nothing to do
+      Enqueue (strPort, DateTimeToLog () + " Error: " + strText.TrimEnd ('\n'));
     }
 
     public static void WriteString (string strPort, string strText, bool bCreateFile = true)
     {
-      // nothing to do
+      if (bCreateFile || ExistLogFile (strPort))
+      {
+        Enqueue (strPort, DateTimeToLog () + " " + strText);
+      }
     }
 
     private static void Enqueue (string strPort, string strText)
     {
       TelegramLogFile oTelegramLogFile = GetLogFile (strPort);
-      if (oTelegramLogFile != null)
+      if (oTelegramLogFile != null && Directory.Exists (Path.GetDirectoryName (oTelegramLogFile.m_strLogFile)))
       {
         lock (oTelegramLogFile.m_oInfoQueue)
         {
