@@ -101,7 +101,7 @@ namespace ThyroTests
         }
 
         /// <summary>Waits for the first information that matches.</summary>
-        public Information WaitFor(Func<Information, bool> oMatch, int nSeconds = 30)
+        public Information WaitFor(Func<Information, bool> oMatch, int nSeconds = 30, [System.Runtime.CompilerServices.CallerLineNumber] int nLine = 0)
         {
             DateTime oEnd = DateTime.Now.AddSeconds(nSeconds);
             Information oInfo;
@@ -112,12 +112,12 @@ namespace ThyroTests
                     return oInfo;
                 }
             }
-            throw new TimeoutException("information not received");
+            throw new TimeoutException("information not received, line " + nLine);
         }
 
-        public Information WaitFor(InformationTyp oTyp, int nSeconds = 30)
+        public Information WaitFor(InformationTyp oTyp, int nSeconds = 30, [System.Runtime.CompilerServices.CallerLineNumber] int nLine = 0)
         {
-            return WaitFor(e => e.m_unInfoTyp == (uint)oTyp, nSeconds);
+            return WaitFor(e => e.m_unInfoTyp == (uint)oTyp, nSeconds, nLine);
         }
 
         /// <summary>Opens the telegram gate and asks for the stand-in at 127.0.0.1, waits until its device is read.</summary>

@@ -128,6 +128,27 @@ namespace ThyroTests
             oPublisherA.CloseQueue();
             oPublisherB.CloseQueue();
         }
+
+        [Fact]
+        public void CheckAlive_IsSentOnlyAfterSilence()
+        {
+            Callback oCallback = new Callback();
+            PublisherWCF oPublisher = new PublisherWCF(oCallback);
+            oPublisher.CompleteInit();
+            Assert.StartsWith("Start ", oCallback.Next());
+            Server.s_oPublisherList.Remove(oPublisher);
+            Thread.Sleep(1300);
+            while (oCallback.listInfo.TryTake(out Information oOld, 0))
+            {
+            }
+            oPublisher.AddInformationAlive();
+            Information oAlive;
+            Assert.True(oCallback.listInfo.TryTake(out oAlive, 5000));
+            Assert.Equal(0xFFFFu, oAlive.m_unInfoTyp);
+            oPublisher.AddInformationAlive();
+            Assert.False(oCallback.listInfo.TryTake(out oAlive, 500));
+            oPublisher.CloseQueue();
+        }
     }
 
     [Collection("Server")]

@@ -59,9 +59,7 @@ namespace ThyroTests
                 Assert.Equal(0u, oClient.oService.ChangeAddress("127.0.0.1", new byte[] { 1, 0, 255, 255, 255 }, 5));
                 Assert.Equal(3ul, oClient.oService.ReadParam("127.0.0.1", aucMode).m_ulValue);
                 Assert.True(Math.Abs((oClient.oService.GetServerDateTime() - DateTime.Now).TotalMinutes) < 1);
-                System.Threading.Thread.Sleep(1300);
                 Assert.Equal(0u, oClient.oService.DoOrder("", null, (byte)OrderCode.CheckAlive));
-                oClient.WaitFor(InformationTyp.CheckAlive);
 
                 using (ServiceClient oSecond = new ServiceClient())
                 {

@@ -295,7 +295,7 @@ namespace ThyroDevice
                     case 0x87: GetParam(2, 5).unValue = 0; break;
                     case 0x88: foreach (Param oParam in AllParams()) m_dictFactory[oParam] = oParam.unValue; break;
                     case 0x89: SetValues(e => m_dictFactory[e]); break;
-                    case 0x8A: m_listLog.Clear(); m_unNextEntry = 0; GetParam(0xC0, 0).unValue = 0; break;
+                    case 0x8A: m_listLog.Clear(); m_unNextEntry = 0; Log(); break;
                     case 0x8B: SetValues(e => e.unDefault); break;
                     case 0x8C: m_bBootMode = true; break;
                     case 0x8D: m_bHwTest = true; break;

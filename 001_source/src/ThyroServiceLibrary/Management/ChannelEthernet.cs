@@ -166,7 +166,7 @@ namespace ThyroServiceLibrary.Management
 		private void ClearErrorCounter()
 		{
 			m_nErrorCounter = 0;
-			m_nRestoreCounter = 0;
+			m_nRestoreCounter = -1;
 		}
 
 		/// <summary>

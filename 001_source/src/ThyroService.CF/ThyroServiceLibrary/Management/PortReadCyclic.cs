@@ -621,7 +621,7 @@ namespace ThyroServiceLibrary.Management
                         ulong ulEntryCount = GetParam(oLinkLogCount).ulValue;
 
 
-                        if (oSD.oDataLogger.ulMaxEntryNo < ulEntryCount)
+                        if ((oSD.oDataLogger.ulMaxEntryNo < ulEntryCount) || (oSD.oDataLogger.ulMaxEntryNo == UInt64.MaxValue))
                         {
                             oSD.oDataLogger.ulMaxEntryNo = ulEntryCount;
                         }

@@ -210,8 +210,8 @@ namespace ThyroServiceLibrary.Management
         int n = Array.IndexOf (aun, (uint)ucFirstSubDevice);
         if (n >= 0)
         {
-          String strPathName = Path.GetDirectoryName (System.Reflection.Assembly.GetExecutingAssembly ().GetName ().CodeBase);
-          strPathName = new Uri (strPathName).LocalPath;
+          String strPathName = new Uri (System.Reflection.Assembly.GetExecutingAssembly ().GetName ().CodeBase).LocalPath;
+          strPathName = Path.GetDirectoryName (strPathName);
           if (ucVersion <= 1)
           {
             strPathName = Path.Combine (strPathName, "Resources", String.Format ("Virtual_L{0}.exe", ucFirstSubDevice));
