@@ -20,7 +20,7 @@ namespace ThyroWCFLibrary.InternalAccess
     {
         #region Internal Declarations                   // Connection parameters
         internal ThyroWCFLibrary.ThyroServiceReference.IThyroServiceCallback m_oThyroServiceCallback;
-        internal ThyroCallBack m_oThyroCallBack;
+        internal ThyroCallBackThread m_oThyroCallBack;
         internal string m_strConnectionAdress = ""; // The connections remote host
         internal ushort m_usConnectionPort;        // The connections remote port
         internal string m_strConnectionUser;            // The connections user

@@ -62,7 +62,7 @@ namespace ThyroWCFLibrary.InternalAccess
       {
         m_nErrorCount++;
 
-				m_oThyroCallBack = new ThyroCallBack();
+				m_oThyroCallBack = new ThyroCallBackThread();
 				m_oThyroCallBack.SetCallback(m_oThyroServiceCallback);
 				if (m_bCallbackActive == true)
 					m_oThyroCallBack.ActivateCallback();

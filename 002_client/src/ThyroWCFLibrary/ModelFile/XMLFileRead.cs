@@ -116,7 +116,7 @@ namespace ThyroWCFLibrary.ModelFile
                     oLocation.m_oFileStream = oFileStream;
                     oInformation = new Information();
                     oInformation.m_strPortName = strTarget;
-                    oInformation.m_unInfoTyp = (uint)InformationType.CHANGEDXML;
+                    oInformation.m_unInfoTyp = (uint)InformationTyp.DeviceRefresh;
                     oInformation.m_oObject = null;
                     m_oSubscriberWCF.NewInformation(oInformation);                    
                 }
@@ -125,7 +125,7 @@ namespace ThyroWCFLibrary.ModelFile
             {
                 Helper.ConsoleWriteLine("Exception XMLFileRead.ReadDeviceFromXML: " + e.Message);
                 oInformation = new Information();
-                oInformation.m_unInfoTyp = (uint)InformationType.ERRORREAD;
+                oInformation.m_unInfoTyp = (uint)InformationTyp.RemovePort;
                 oInformation.m_strPortName = strTarget;
                 oInformation.m_oObject = null;
                 m_oSubscriberWCF.NewInformation(oInformation);
@@ -171,19 +171,19 @@ namespace ThyroWCFLibrary.ModelFile
                 oLinkSubDevice = new Link(oLinkSubDevice.uc1GroupSubDeviceID, oLinkSubDevice.uc2SubDeviceInstance);
 
                 oInformation = new Information();
-                oInformation.m_unInfoTyp = (uint)InformationType.GROUPDEVICEID;
+                oInformation.m_unInfoTyp = (uint)InformationTyp.AddPort;
                 oInformation.m_strPortName = strLocation;
                 m_oSubscriberWCF.NewInformation(oInformation);
 
                 // DeviceNumber
                 InfoDevice oDeviceNumber = new InfoDevice();
-                oInformation.m_unInfoTyp = (uint)InformationType.DEVICENUMBER;
+                oInformation.m_unInfoTyp = (uint)InformationTyp.AddDevice;
                 oDeviceNumber.aucDeviceNumber = null;
                 oInformation.m_oObject = oDeviceNumber;
                 m_oSubscriberWCF.NewInformation(oInformation);
                 // GroupSubDevice
                 InfoGroupSubDevice oInfoGroupSubDevice = new InfoGroupSubDevice();
-                oInformation.m_unInfoTyp = (uint)InformationType.GROUPSUBDEVICE;
+                oInformation.m_unInfoTyp = (uint)InformationTyp.AddGroupSubDevice;
                 oInfoGroupSubDevice.strGroupSubDeviceName = strGroupSubDeviceName;
                 oInfoGroupSubDevice.ucGroupSubDeviceID = oLinkSubDevice.uc1GroupSubDeviceID;
                 oInformation.m_aucLink = oLinkSubDevice.GetArray();
@@ -191,7 +191,7 @@ namespace ThyroWCFLibrary.ModelFile
                 m_oSubscriberWCF.NewInformation(oInformation);
                 // SubDevice
                 InfoSubDevice oInfoSubDevice = new InfoSubDevice();
-                oInformation.m_unInfoTyp = (uint)InformationType.SUBDEVICEINSTANCE;
+                oInformation.m_unInfoTyp = (uint)InformationTyp.AddSubDevice;
                 oInfoSubDevice.strInstanceName = strSubDeviceInstanceName;
                 oInfoSubDevice.ucInstance = oLinkSubDevice.uc2SubDeviceInstance;
                 oInformation.m_oObject = oInfoSubDevice;
@@ -238,7 +238,7 @@ namespace ThyroWCFLibrary.ModelFile
             {
                 Helper.ConsoleWriteLine("Exception XMLFileRead.ReadSubDeviceFromXML: " + e.Message);
                 oInformation = new Information();
-                oInformation.m_unInfoTyp = (uint)InformationType.ERRORREAD;
+                oInformation.m_unInfoTyp = (uint)InformationTyp.RemovePort;
                 oInformation.m_strPortName = strLocation;
                 oInformation.m_oObject = null;
                 m_oSubscriberWCF.NewInformation(oInformation);
@@ -295,7 +295,7 @@ namespace ThyroWCFLibrary.ModelFile
                         {
                             oLinkAssemblyLast = new Link(oLinkParamZero);
                             InfoGroupParamAssembly oInfoGroupParamAssembly = null;
-                            oInformation.m_unInfoTyp = (uint)InformationType.GROUPPARAMASSEMBLY;
+                            oInformation.m_unInfoTyp = (uint)InformationTyp.AddGroupParamAssembly;
                             oInformation.m_aucLink = oLinkAssemblyLast.GetArray();
                             oInfoGroupParamAssembly = new InfoGroupParamAssembly();
                             oInfoGroupParamAssembly.strGroupParamAssemblyName = "";
@@ -308,7 +308,7 @@ namespace ThyroWCFLibrary.ModelFile
                         #endregion  //Write GroupParamAssembly if new
 
                         InfoParamAssembly oInfoParamAssembly = null;
-                        oInformation.m_unInfoTyp = (uint)InformationType.PARAMASSEMBLY;
+                        oInformation.m_unInfoTyp = (uint)InformationTyp.AddParamAssembly;
                         oInformation.m_aucLink = oLink.GetArray();
                         oInfoParamAssembly = new InfoParamAssembly();
                         oInfoParamAssembly.strInstanceName = oXEl.Attribute("Name").Value;
@@ -342,7 +342,7 @@ namespace ThyroWCFLibrary.ModelFile
 
                                     InfoParam oInfoParam = new InfoParam();
 
-                                    oInformation.m_unInfoTyp = (uint)InformationType.PARAMDATA;
+                                    oInformation.m_unInfoTyp = (uint)InformationTyp.AddParam;
                                     oInformation.m_aucLink = oLinkWithParamId.GetArray();
                                     oInfoParam.ucParamID = oLinkWithParamId.uc5ParamID;
                                     oInfoParam.strSymbol = oParam.Attribute("Symbol").Value;
@@ -408,7 +408,7 @@ namespace ThyroWCFLibrary.ModelFile
                     List<Link> listLink;
                     listLink = StringToLinkList(oXElDatalogger.Attribute("Links").Value);
                     // ParamLinkList
-                    oInformation.m_unInfoTyp = (uint)InformationType.LINKSDATALOGGER;
+                    oInformation.m_unInfoTyp = (uint)InformationTyp.AddDatalogger;
                     oInformation.m_oObject = LinksToParamLinkList(listLink);
                     m_oSubscriberWCF.NewInformation(oInformation);
                     // SubDevice holen
@@ -428,7 +428,7 @@ namespace ThyroWCFLibrary.ModelFile
 
                     if (oXElEntryList != null)
                     {
-                        oInformation.m_unInfoTyp = (uint)InformationType.DATALOGGER;
+                        oInformation.m_unInfoTyp = (uint)InformationTyp.AddDataloggerEntry;
 
                         foreach (XElement oXEl in oXElEntryList)
                         {
@@ -482,7 +482,7 @@ namespace ThyroWCFLibrary.ModelFile
                     List<Link> listLink;
                     listLink = StringToLinkList(oXElDatalogger.Attribute("Links").Value);
                     // ParamLinkList
-                    oInformation.m_unInfoTyp = (uint)InformationType.LINKSACTUALVALUES;
+                    oInformation.m_unInfoTyp = (uint)InformationTyp.AddActualValues;
                     oInformation.m_oObject = LinksToParamLinkList(listLink);
                     m_oSubscriberWCF.NewInformation(oInformation);
                     // SubDevice holen
@@ -502,7 +502,7 @@ namespace ThyroWCFLibrary.ModelFile
 
                     if (oXElEntryList != null)
                     {
-                        oInformation.m_unInfoTyp = (uint)InformationType.ACTUALVALUES;
+                        oInformation.m_unInfoTyp = (uint)InformationTyp.AddActualValuesEntry;
 
                         foreach (XElement oXEl in oXElEntryList)
                         {
@@ -944,7 +944,7 @@ namespace ThyroWCFLibrary.ModelFile
                                     throw new System.Exception("Param-Link not same!");
                                 }
 
-                                oInformation.m_unInfoTyp = (uint)InformationType.PARAMVALUE;
+                                oInformation.m_unInfoTyp = (uint)InformationTyp.ParamChanged;
                                 oInformation.m_aucLink = oLinkParam.GetArray();
                                 oProperty = new Property(Convert.ToUInt64(oParam.Attribute("Property").Value));
                                 // ParamValues

@@ -1844,7 +1844,7 @@ namespace ThyroWCFLibrary.ExternalController
                             for (int i = 0; i < 80; i++)
                             {
                                 ThyroWCFLibrary.Model.Firmware oFirmware = AllData.m_oLocationList.GetFirmware(strLocation);
-                                if (oFirmware!=null && (oFirmware.oFirmwareState & FirmwareState.BOOT)>0 )
+                                if (oFirmware!=null && (oFirmware.oFirmwareState & FirmwareState.BootMode)>0 )
                                 {
                                     rc = SendOrder(strLocation, aucData, OrderCode.ChangeFwIds);
                                     break ;

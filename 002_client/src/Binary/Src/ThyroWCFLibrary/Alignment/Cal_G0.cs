@@ -60,7 +60,7 @@ namespace ThyroWCFLibrary.Alignment
             }
 
             // Offset setzen
-            rc = s_oModelAccess.WriteParam(m_strLocation, Signal.m_oOffset, (UInt64)0);
+            rc = Alignment.s_oModelAccess.WriteParam(m_strLocation, Signal.m_oOffset, (UInt64)0);
             if (Helper.IsError(rc))
             {
                 return rc;
@@ -80,13 +80,13 @@ namespace ThyroWCFLibrary.Alignment
             dValue = 1;
             while (dValue > 0.05)
             {
-                rc = s_oModelAccess.WriteParam(m_strLocation, oSignal.m_oOffset, (UInt64)iValue);
+                rc = Alignment.s_oModelAccess.WriteParam(m_strLocation, oSignal.m_oOffset, (UInt64)iValue);
                 if (Helper.IsError(rc))
                 {
                     return rc;
                 }
                 Thread.Sleep(iTimeWait);
-                oReturnReadParam = s_oModelAccess.ReadParam(m_strLocation, oSignal.m_oActualValue);
+                oReturnReadParam = Alignment.s_oModelAccess.ReadParam(m_strLocation, oSignal.m_oActualValue);
                 rc = (ReturnCode)oReturnReadParam.m_unRC;
                 if (Helper.IsError(rc))
                 {
@@ -106,14 +106,14 @@ namespace ThyroWCFLibrary.Alignment
             {
                 iValue = 0;
             }
-            rc = s_oModelAccess.WriteParam(m_strLocation, oSignal.m_oOffset, (UInt64)iValue);
+            rc = Alignment.s_oModelAccess.WriteParam(m_strLocation, oSignal.m_oOffset, (UInt64)iValue);
             if (Helper.IsError(rc))
             {
                 return rc;
             }
             Thread.Sleep(iTimeWait);
 
-            oReturnReadParam = s_oModelAccess.ReadParam(m_strLocation, oSignal.m_oActualValue);
+            oReturnReadParam = Alignment.s_oModelAccess.ReadParam(m_strLocation, oSignal.m_oActualValue);
             rc = (ReturnCode)oReturnReadParam.m_unRC;
             if (Helper.IsError(rc))
             {
@@ -147,7 +147,7 @@ namespace ThyroWCFLibrary.Alignment
 
             iTimeWait = GetTimeWait(Signal);
             // Offset setzen
-            rc = s_oModelAccess.WriteParam(m_strLocation, Signal.m_oOffsetEff, (float)0);
+            rc = Alignment.s_oModelAccess.WriteParam(m_strLocation, Signal.m_oOffsetEff, (float)0);
             if (Helper.IsError(rc))
             {
                 return rc;
@@ -155,7 +155,7 @@ namespace ThyroWCFLibrary.Alignment
             Thread.Sleep(iTimeWait);
 
             // Actual lesen
-            oReturnReadParam = s_oModelAccess.ReadParam(m_strLocation, Signal.m_oActualValue);
+            oReturnReadParam = Alignment.s_oModelAccess.ReadParam(m_strLocation, Signal.m_oActualValue);
             rc = (ReturnCode)oReturnReadParam.m_unRC;
             if (Helper.IsError(rc))
             {
@@ -168,7 +168,7 @@ namespace ThyroWCFLibrary.Alignment
                 return ReturnCode.IOSignalToHiAbsStart;
             }
 
-            rc = s_oModelAccess.WriteParam(m_strLocation, Signal.m_oOffsetEff, fValue);
+            rc = Alignment.s_oModelAccess.WriteParam(m_strLocation, Signal.m_oOffsetEff, fValue);
             if (Helper.IsError(rc))
             {
                 return rc;
@@ -176,7 +176,7 @@ namespace ThyroWCFLibrary.Alignment
             Thread.Sleep(iTimeWait);
 
             // Actual lesen
-            oReturnReadParam = s_oModelAccess.ReadParam(m_strLocation, Signal.m_oActualValue);
+            oReturnReadParam = Alignment.s_oModelAccess.ReadParam(m_strLocation, Signal.m_oActualValue);
             rc = (ReturnCode)oReturnReadParam.m_unRC;
             if (Helper.IsError(rc))
             {
@@ -206,7 +206,7 @@ namespace ThyroWCFLibrary.Alignment
             iTimeWait = GetTimeWait(oSignal);
 
             // Scale auf Default = 1
-            rc = s_oModelAccess.WriteParam(m_strLocation, oScale, (Single)1.0);
+            rc = Alignment.s_oModelAccess.WriteParam(m_strLocation, oScale, (Single)1.0);
             if (Helper.IsError(rc))
             {
                 return rc;
@@ -220,7 +220,7 @@ namespace ThyroWCFLibrary.Alignment
                 return rc;
             }
 
-            oReturnReadParam = s_oModelAccess.ReadParam(m_strLocation, oSignal.m_oActualValue);
+            oReturnReadParam = Alignment.s_oModelAccess.ReadParam(m_strLocation, oSignal.m_oActualValue);
             rc = (ReturnCode)oReturnReadParam.m_unRC;
             if (Helper.IsError(rc))
             {
@@ -236,7 +236,7 @@ namespace ThyroWCFLibrary.Alignment
 
             fScaleNew = (Single)(fScaleOld / (fScaleNew / 1d));
 
-            rc = s_oModelAccess.WriteParam(m_strLocation, oScale, (Single)fScaleNew);
+            rc = Alignment.s_oModelAccess.WriteParam(m_strLocation, oScale, (Single)fScaleNew);
             if (Helper.IsError(rc))
             {
                 return rc;
@@ -249,7 +249,7 @@ namespace ThyroWCFLibrary.Alignment
                 return rc;
             }
 
-            oReturnReadParam = s_oModelAccess.ReadParam(m_strLocation, oSignal.m_oActualValue);
+            oReturnReadParam = Alignment.s_oModelAccess.ReadParam(m_strLocation, oSignal.m_oActualValue);
             rc = (ReturnCode)oReturnReadParam.m_unRC;
             if (Helper.IsError(rc))
             {
@@ -325,7 +325,7 @@ namespace ThyroWCFLibrary.Alignment
             }
 
             // Output setzen
-            rc = s_oModelAccess.WriteParam(m_strLocation, Signal.m_oOutputValue, (UInt64)iLow);
+            rc = Alignment.s_oModelAccess.WriteParam(m_strLocation, Signal.m_oOutputValue, (UInt64)iLow);
             if (Helper.IsError(rc))
             {
                 return rc;
@@ -340,7 +340,7 @@ namespace ThyroWCFLibrary.Alignment
             }
 
             // Output setzen
-            rc = s_oModelAccess.WriteParam(m_strLocation, Signal.m_oOutputValue, (UInt64)iHigh);
+            rc = Alignment.s_oModelAccess.WriteParam(m_strLocation, Signal.m_oOutputValue, (UInt64)iHigh);
             if (Helper.IsError(rc))
             {
                 return rc;
@@ -369,19 +369,19 @@ namespace ThyroWCFLibrary.Alignment
             fCal = (Signal.m_fMaxValue / 2) / (fActualValueHigh - fActualValueLow);
             lValue = (iHigh - (Int64)(fActualValueHigh / Signal.m_fMaxValue * iFactor * fCal)) / 8;
 
-            rc = s_oModelAccess.WriteParam(m_strLocation, Signal.m_oAOOffset, lValue);
+            rc = Alignment.s_oModelAccess.WriteParam(m_strLocation, Signal.m_oAOOffset, lValue);
             if (Helper.IsError(rc))
             {
                 return rc;
             }
 
-            rc = s_oModelAccess.WriteParam(m_strLocation, Signal.m_oAOCal, fCal);
+            rc = Alignment.s_oModelAccess.WriteParam(m_strLocation, Signal.m_oAOCal, fCal);
             if (Helper.IsError(rc))
             {
                 return rc;
             }
 
-            rc = s_oModelAccess.WriteParam(m_strLocation, Signal.m_oOutputValue, (UInt64)iLow);
+            rc = Alignment.s_oModelAccess.WriteParam(m_strLocation, Signal.m_oOutputValue, (UInt64)iLow);
             if (Helper.IsError(rc))
             {
                 return rc;
@@ -395,7 +395,7 @@ namespace ThyroWCFLibrary.Alignment
                 return rc;
             }
 
-           rc = s_oModelAccess.WriteParam(m_strLocation, Signal.m_oOutputValue, (UInt64)iHigh);
+           rc = Alignment.s_oModelAccess.WriteParam(m_strLocation, Signal.m_oOutputValue, (UInt64)iHigh);
             if (Helper.IsError(rc))
             {
                 return rc;
@@ -461,7 +461,7 @@ namespace ThyroWCFLibrary.Alignment
                 return rc;
             }
 
-            oReturnReadParam = s_oModelAccess.ReadParam(m_strLocation, Signal.m_oActualValue);
+            oReturnReadParam = Alignment.s_oModelAccess.ReadParam(m_strLocation, Signal.m_oActualValue);
             rc = (ReturnCode)oReturnReadParam.m_unRC;
             if (Helper.IsError(rc))
             {
@@ -476,7 +476,7 @@ namespace ThyroWCFLibrary.Alignment
 
             fTemp = (fAV / Signal.m_fMaxValue * fMaxAbsInput / oReturnReadParam.m_ulValue);
 
-            rc = s_oModelAccess.WriteParam(m_strLocation, Signal.m_oSPCal, fTemp);
+            rc = Alignment.s_oModelAccess.WriteParam(m_strLocation, Signal.m_oSPCal, fTemp);
             if (Helper.IsError(rc))
             {
                 return rc;
@@ -489,7 +489,7 @@ namespace ThyroWCFLibrary.Alignment
                 return rc;
             }
 
-            oReturnReadParam = s_oModelAccess.ReadParam(m_strLocation, Signal.m_oActualValue);
+            oReturnReadParam = Alignment.s_oModelAccess.ReadParam(m_strLocation, Signal.m_oActualValue);
             rc = (ReturnCode)oReturnReadParam.m_unRC;
             if (Helper.IsError(rc))
             {
@@ -541,7 +541,7 @@ namespace ThyroWCFLibrary.Alignment
                 return rc;
             }
 
-            oReturnReadParam = s_oModelAccess.ReadParam(m_strLocation, Signal.m_oActualValue);
+            oReturnReadParam = Alignment.s_oModelAccess.ReadParam(m_strLocation, Signal.m_oActualValue);
             rc = (ReturnCode)oReturnReadParam.m_unRC;
             if (Helper.IsError(rc))
             {
@@ -557,7 +557,7 @@ namespace ThyroWCFLibrary.Alignment
 
             fValue = (Single)(fAV - fActualValue);
 
-            rc = s_oModelAccess.WriteParam(m_strLocation, Signal.m_oTempOffset, fValue);
+            rc = Alignment.s_oModelAccess.WriteParam(m_strLocation, Signal.m_oTempOffset, fValue);
             if (Helper.IsError(rc))
             {
                 return rc;
@@ -569,7 +569,7 @@ namespace ThyroWCFLibrary.Alignment
                 return rc;
             }
 
-            oReturnReadParam = s_oModelAccess.ReadParam(m_strLocation, Signal.m_oActualValue);
+            oReturnReadParam = Alignment.s_oModelAccess.ReadParam(m_strLocation, Signal.m_oActualValue);
             rc = (ReturnCode)oReturnReadParam.m_unRC;
             if (Helper.IsError(rc))
             {

@@ -8,7 +8,8 @@ using ThyroWCFLibrary.ThyroServiceReference;
 namespace ThyroWCFLibrary.InternalAccess
 {
 	//-----------------------------------------------------------
-	internal class ThyroCallBackThread 
+	[System.ServiceModel.CallbackBehavior(UseSynchronizationContext = false)]
+	internal class ThyroCallBackThread : IThyroServiceCallback
 	#region Member
 
     {
@@ -100,6 +101,12 @@ namespace ThyroWCFLibrary.InternalAccess
                 }
             }
             return oInformation;
+        }
+
+        // Callback des Servers: Information in die Warteschlange
+        public void NewInfo(Information oInformation)
+        {
+            AddInformation(oInformation);
         }
         #endregion
 

@@ -10,6 +10,7 @@ namespace ThyroWCFLibrary.HelperClass
 {
     public static class Helper
     {
+        public const int INT32_SIZE = 4;
         static CultureInfo m_oCultureInfo = System.Globalization.CultureInfo.CreateSpecificCulture("de-DE");
 
         //--------------------------------------------------------------------------------------------
@@ -161,7 +162,7 @@ namespace ThyroWCFLibrary.HelperClass
         {
         }
         //--------------------------------------------------------------------------------------------
-        public static bool IsError(ReturnCode oRC)
+        public static bool IsError(this ReturnCode oRC)
         {
             if ((oRC != ReturnCode.OK) && (oRC != ReturnCode.ParameterNotChanged))
                 return true;

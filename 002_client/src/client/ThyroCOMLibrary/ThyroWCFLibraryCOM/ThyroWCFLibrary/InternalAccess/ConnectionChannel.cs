@@ -64,7 +64,7 @@ namespace ThyroWCFLibrary.InternalAccess
             {
                 m_nErrorCount = m_nErrorCount + 1;
 
-                m_oThyroCallBack = new ThyroCallBack();
+                m_oThyroCallBack = new ThyroCallBackThread();
                 m_oThyroCallBack.SetCallback(m_oThyroServiceCallback);
                 if (m_bCallbackActive)
                 {

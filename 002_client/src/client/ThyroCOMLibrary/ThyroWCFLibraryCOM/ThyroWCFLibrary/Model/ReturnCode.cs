@@ -117,6 +117,8 @@ namespace ThyroWCFLibrary.Model
         InvalidOperationException,
         IOException,
 
+        OkErrorOffset = 0x41FF, // codes from here on are local results, no connection faults
+
         NotPosibleWithPort = 0x4200,
         NotPosibleWithFile = 0x4201,
 
