@@ -18,6 +18,7 @@ namespace ThyroTests
         public const string ADDRESS = "net.tcp://localhost:8550/ThyroServiceLibrary";
         public static readonly string s_strRoot = FindRoot();
         private readonly List<Process> m_listProcess = new List<Process>();
+        public Process oHost;
 
         public ServerFixture()
         {
@@ -42,7 +43,8 @@ namespace ThyroTests
 
         public Process StartHost()
         {
-            return Start(Path.Combine(s_strRoot, "001_source", "ThyroService", "bin", Configuration(), "net48", "ThyroService.exe"), "ThyroService runs at");
+            oHost = Start(Path.Combine(s_strRoot, "001_source", "ThyroService", "bin", Configuration(), "net48", "ThyroService.exe"), "ThyroService runs at");
+            return oHost;
         }
 
         private Process Start(string strExe, string strReady)

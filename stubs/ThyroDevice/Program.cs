@@ -91,7 +91,7 @@ namespace ThyroDevice
 
         private static uint F(float f) { return BitConverter.ToUInt32(BitConverter.GetBytes(f), 0); }
         private static float ToF(uint un) { return BitConverter.ToSingle(BitConverter.GetBytes(un), 0); }
-        private static uint S(string str) { byte[] auc = new byte[4]; Encoding.ASCII.GetBytes(str).CopyTo(auc, 0); return Get(auc, 0, 4); }
+        private static uint S(string str) { byte[] auc = new byte[4]; Encoding.ASCII.GetBytes(str).CopyTo(auc, 0); return Get(auc.Reverse().ToArray(), 0, 4); } // first char in the low byte
 
         private void Add(byte ucGroupID, string strGroupName, byte ucInstance, string strName, params Param[] aoParam)
         {

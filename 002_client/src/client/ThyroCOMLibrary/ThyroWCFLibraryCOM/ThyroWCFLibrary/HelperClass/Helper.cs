@@ -160,6 +160,7 @@ namespace ThyroWCFLibrary.HelperClass
         //--------------------------------------------------------------------------------------------
         public static void ConsoleWriteLine(string strMessage)
         {
+            System.Diagnostics.Trace.WriteLine(strMessage);
         }
         //--------------------------------------------------------------------------------------------
         public static bool IsError(this ReturnCode oRC)

@@ -18,7 +18,7 @@ namespace ThyroWCFLibrary.InternalAccess
         IThyroService m_oClient;
 
         private Configuration m_oConfiguration;
-        private ConfigurationDuplexChannelFactory<IThyroService> m_oChannelFactory;
+        private DuplexChannelFactory<IThyroService> m_oChannelFactory;
         private string m_strPathConfig;
 
         //--------------------------------------------------------------------------------------------
@@ -44,7 +44,7 @@ namespace ThyroWCFLibrary.InternalAccess
             }
 
             m_oThyroServiceCallback = null;
-            m_strPathConfig = Path.GetDirectoryName(Assembly.GetAssembly(new ModelAccess().GetType()).Location) + "\\ThyroWCFLibrary.dll.config";
+            m_strPathConfig = Path.Combine(Path.GetDirectoryName(Assembly.GetAssembly(new ModelAccess(false).GetType()).Location), "ThyroWCFLibrary.dll.config");
         }
         //--------------------------------------------------------------------------------------------
         ~ConnectionChannel()
