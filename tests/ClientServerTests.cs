@@ -100,5 +100,73 @@ namespace ThyroTests
             Assert.Null(oModelAccess.GetLocation(PORT));
             Assert.Equal(ReturnCode.DisconnectFromServer, oModelAccess.DoOrder("", new Link(), OrderCode.CheckAlive));
         }
+
+        private static void Ok(ReturnCode rc, [System.Runtime.CompilerServices.CallerLineNumber] int nLine = 0)
+        {
+            Assert.True(rc == ReturnCode.OK, rc + " in line " + nLine);
+        }
+
+        private static void AssertLimit(uint unExpected, ModelAccess oModelAccess, string strLocation, [System.Runtime.CompilerServices.CallerLineNumber] int nLine = 0)
+        {
+            Assert.True(unExpected == oModelAccess.ReadParam(strLocation, new Link("1_0_1_0_3")).m_ulValue, "line " + nLine);
+        }
+
+        [Fact]
+        public void DeviceFile_CopiedToTheDevice_AndSwitchedToVirtual()
+        {
+            ModelAccess oModelAccess = new ModelAccess();
+            oModelAccess.SetUseConfigFromFile(true);
+            Ok(oModelAccess.ConnectServer("localhost", 8550));
+            oModelAccess.DoOrder("", new Link(), OrderCode.ContinuousTelegramm);
+            oModelAccess.DoOrder(PORT, new Link(), OrderCode.CheckIPAddress);
+            WaitUntil(() => oModelAccess.GetParam(PORT, new Link("1_0_1_0_8")) != null);
+            Link oSD = new Link("1_0"), oLimit = new Link("1_0_1_0_3");
+            string strFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "thyro-" + Guid.NewGuid().ToString("N") + ".xml");
+            Ok(oModelAccess.SaveAs(PORT, new Link(), strFile));
+            Ok(oModelAccess.LoadFile(strFile));
+            uint unFile = (uint)oModelAccess.GetParam(strFile, oLimit).ulValue;
+
+            // LoadCustomer on a file reads it again
+            Ok(oModelAccess.WriteParam(strFile, oLimit, unFile + 7));
+            Ok(oModelAccess.LoadCustomer(strFile, oSD));
+            Assert.Equal(unFile, oModelAccess.GetParam(strFile, oLimit).ulValue);
+            Assert.DoesNotContain(oModelAccess.GetLocationList().listLocation, e => e.strLocation != PORT && e.oLocationType == LocationType.IP);
+
+            // copy and paste, transmit from the file to the device
+            Ok(oModelAccess.WriteParam(strFile, oLimit, unFile + 3));
+            Ok(oModelAccess.CopyItem(strFile, oSD));
+            Ok(oModelAccess.CheckPasteItemTo(PORT, oSD));
+            Ok(oModelAccess.PasteItemTo(PORT, oSD));
+            AssertLimit(unFile + 3, oModelAccess, PORT);
+            Assert.Empty(oModelAccess.PasteItemTo_TryAllSD(PORT, oSD));
+            Ok(oModelAccess.WriteParam(strFile, oLimit, unFile + 4));
+            Ok(oModelAccess.CheckTransmitTo(strFile, oSD, PORT, oSD));
+            Ok(oModelAccess.TransmitTo(strFile, oSD, PORT, oSD));
+            AssertLimit(unFile + 4, oModelAccess, PORT);
+            Assert.Empty(oModelAccess.TransmitTo_TryAllSD(strFile, oSD, PORT, oSD));
+            Ok(oModelAccess.Save(strFile, new Link()));
+            Ok(oModelAccess.CloseFile(strFile));
+            Ok(oModelAccess.WriteParam(PORT, oLimit, unFile));
+            WaitUntil(() => oModelAccess.GetParam(PORT, oLimit).ulValue == unFile);
+            Ok(oModelAccess.TransmitTypeFileTo(strFile, oSD, PORT, oSD));
+            AssertLimit(unFile + 4, oModelAccess, PORT);
+            Ok(oModelAccess.LoadFile(strFile));
+            Ok(oModelAccess.WriteParam(strFile, new Link("1_0_0_0_0"), (uint)5));
+            Assert.Equal(ReturnCode.NotSame_ParamDevice, oModelAccess.CheckTransmitTo(strFile, oSD, PORT, oSD));
+            Assert.Equal(ReturnCode.NotSame_ParamDevice, oModelAccess.TransmitTo(strFile, oSD, PORT, oSD));
+            Ok(oModelAccess.WriteParam(strFile, new Link("1_0_0_0_0"), (uint)0));
+
+            // the file becomes a virtual device served by the stand-in, its values copied in
+            Assert.Equal(ReturnCode.FileCanSwitchToVirtual, oModelAccess.CanSwitchToVirtual(strFile));
+            Ok(oModelAccess.SwitchToVirtual(strFile));
+            Assert.Equal(LocationType.VIRTUAL, oModelAccess.GetLocation(strFile).oLocationType);
+            AssertLimit(unFile + 4, oModelAccess, strFile);
+            Ok(oModelAccess.LoadDefault(strFile, oSD));
+            AssertLimit(100u, oModelAccess, strFile);
+            Ok(oModelAccess.CloseFile(strFile));
+            Assert.Null(oModelAccess.GetLocation(strFile));
+            Ok(oModelAccess.WriteParam(PORT, oLimit, unFile));
+            oModelAccess.DisconnectServer();
+        }
     }
 }

@@ -37,10 +37,10 @@ namespace ThyroTests
                 Assert.Equal("SETPOINT", oSetpoint.strSymbol);
                 Assert.Equal(50f, BitConverter.ToSingle(BitConverter.GetBytes((uint)oSetpoint.ulValue), 0));
                 Assert.Equal(3, ((InfoParamLinkList)oClient.WaitFor(InformationTyp.AddDatalogger).m_oObject).aucValue.Length);
-                Assert.Equal(6, ((InfoParamLinkList)oClient.WaitFor(InformationTyp.AddActualValues).m_oObject).aucValue.Length);
+                Assert.Equal(9, ((InfoParamLinkList)oClient.WaitFor(InformationTyp.AddActualValues).m_oObject).aucValue.Length);
                 oClient.WaitFor(InformationTyp.DeviceUpToDate);
                 Assert.Equal(3, ((InfoParamValueList)oClient.WaitFor(InformationTyp.AddDataloggerEntry).m_oObject).aulValue.Length);
-                Assert.Equal(6, ((InfoParamValueList)oClient.WaitFor(InformationTyp.AddActualValuesEntry).m_oObject).aulValue.Length);
+                Assert.Equal(9, ((InfoParamValueList)oClient.WaitFor(InformationTyp.AddActualValuesEntry).m_oObject).aulValue.Length);
 
                 ReturnReadParam oRead = oClient.oService.ReadParam("127.0.0.1", s_aucSetpoint);
                 Assert.Equal(0u, oRead.m_unRC);

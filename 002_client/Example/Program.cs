@@ -65,6 +65,9 @@ namespace ThyroExample
             Console.WriteLine("WriteParam " + oLink.GetString() + " = " + ulNew + ": " + oModelAccess.WriteParam(strDevice, oLink, (uint)ulNew));
             ReturnReadParamValue(oModelAccess, strDevice, oLink);
 
+            string strFile = System.IO.Path.GetFullPath("ThyroDevice.xml");
+            Console.WriteLine("SaveAs " + strFile + ": " + oModelAccess.SaveAs(strDevice, new Link(), strFile));
+
             oModelAccess.DisconnectServer();
             Console.WriteLine("Disconnected");
             return 0;

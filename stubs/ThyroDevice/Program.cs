@@ -79,7 +79,7 @@ namespace ThyroDevice
             Add(2, "Actual values", 0, "Measure", new Param(0, "U", AV | F32 | VOLT, 0, 0, 0), new Param(1, "I", AV | F32 | AMP, 0, 0, 0),
                 new Param(2, "P", AV | F32 | WATT, 0, 0, 0), new Param(3, "STATUS", AV | U32 | BITS, 0, 0, 0), new Param(4, "OPHOURS", AV | U32 | HOUR, 0, 0, 0),
                 new Param(5, "ENERGY", AV | U32 | KWH, 0, 0, 0));
-            Add(0xC0, "Data logger", 0, "Log", new Param(0, "ENTRY", R | U32 | NUM, 0, 0, 0xFFFFFFFF), new Param(1, "U", R | F32 | VOLT, 0, 0, 0), new Param(2, "I", R | F32 | AMP, 0, 0, 0));
+            Add(0xC0, "Data logger", 0, "Log", new Param(0, "ENTRY", AV | U32 | NUM, 0, 0, 0xFFFFFFFF), new Param(1, "U", AV | F32 | VOLT, 0, 0, 0), new Param(2, "I", AV | F32 | AMP, 0, 0, 0));
             foreach (Param oParam in AllParams())
             {
                 m_dictFactory[oParam] = m_dictCustomer[oParam] = oParam.unValue;

@@ -68,7 +68,7 @@ namespace ThyroWCFLibrary.Model
         {
             this.m_strLocation = strLocation;
 
-                if (strLocation.Contains("\\"))
+                if (strLocation.Contains(System.IO.Path.DirectorySeparatorChar.ToString()))
                     this.m_oLocationType = LocationType.FILE;
                 else
                     if (strLocation.ToUpper().Contains("COM"))

@@ -1532,7 +1532,7 @@ namespace ThyroWCFLibrary.ExternalController
                     rc = ReturnCode.Unknown_Location;
                 }
                 else
-                if (!strLocation.Contains("\\"))
+                if (!strLocation.Contains(System.IO.Path.DirectorySeparatorChar.ToString()))
                 {
                     if (s_oConnection != null)
                     {
@@ -1568,7 +1568,7 @@ namespace ThyroWCFLibrary.ExternalController
                     rc = ReturnCode.Unknown_Location;
                 }
                 else
-                if (!strLocation.Contains("\\"))
+                if (!strLocation.Contains(System.IO.Path.DirectorySeparatorChar.ToString()))
                 {
                     if (aucCS == null || aucCS.Length < 1 || aucCS.Length > 8)
                     {
@@ -1609,7 +1609,7 @@ namespace ThyroWCFLibrary.ExternalController
                     rc = ReturnCode.Unknown_Location;
                 }
                 else
-                if (!strLocation.Contains("\\"))
+                if (!strLocation.Contains(System.IO.Path.DirectorySeparatorChar.ToString()))
                 {
                     if (s_oConnection != null)
                     {
