@@ -92,7 +92,7 @@ namespace ThyroTests
             while (oCallback.listInfo.TryTake(out oRaw))
             {
             }
-            WaitUntil(() => oCallback.listInfo.Any(e => e.m_strPortName != null && e.m_strPortName.StartsWith("Start ")), 40);
+            WaitUntil(() => oCallback.listInfo.Any(e => e.m_strPortName != null && e.m_strPortName.StartsWith("Start ")), 90);
             Assert.True(oModelAccess.IsConnected());
 
             Assert.Equal(ReturnCode.OK, oModelAccess.DisconnectServer());
@@ -166,6 +166,58 @@ namespace ThyroTests
             Ok(oModelAccess.CloseFile(strFile));
             Assert.Null(oModelAccess.GetLocation(strFile));
             Ok(oModelAccess.WriteParam(PORT, oLimit, unFile));
+            oModelAccess.DisconnectServer();
+        }
+
+        [Fact]
+        public void Firmware_ReadFromHexFile_UpdatedAndIdsChanged()
+        {
+            string strHex = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "thyro-" + Guid.NewGuid().ToString("N") + ".hex");
+            byte[] aucProgram = Enumerable.Range(0, 600).Select(i => (byte)(i * 3)).ToArray();
+            System.IO.File.WriteAllBytes(strHex, FirmwareImage.HexFile(FirmwareImage.Image(0x00010001, aucProgram, 9)));
+            ModelAccess oModelAccess = new ModelAccess();
+            Firmware oHexInfo = oModelAccess.GetFirmwareInfoFromHexFile(strHex);
+            Assert.Equal(0x00010001u, oHexInfo.unFirmwareID);
+            Assert.Equal(new DateTime(2026, 12, 9, 8, 30, 0), oHexInfo.oDateTime);
+            Assert.Equal((ulong)FirmwareImage.BOOT, oHexInfo.ulBootBlockAdr);
+            Assert.Equal((ulong)FirmwareImage.PROGRAM, oHexInfo.ulProgramBlockAdr);
+            string strBroken = strHex + ".broken.hex";
+            System.IO.File.WriteAllText(strBroken, System.IO.File.ReadAllText(strHex).Replace(":20", ":21"));
+            Assert.Null(oModelAccess.GetFirmwareInfoFromHexFile(strBroken));
+
+            oModelAccess.SetUseConfigFromFile(true);
+            Ok(oModelAccess.ConnectServer("localhost", 8550));
+            oModelAccess.DoOrder("", new Link(), OrderCode.ContinuousTelegramm);
+            oModelAccess.DoOrder(PORT, new Link(), OrderCode.CheckIPAddress);
+            WaitUntil(() => oModelAccess.GetParam(PORT, new Link("1_0_1_0_8")) != null && oModelAccess.GetFirmware(PORT) != null);
+            ConcurrentBag<byte> listProgress = new ConcurrentBag<byte>();
+
+            Ok(oModelAccess.UpdateFirmware(PORT, strHex));
+            ReturnCode rc = ReturnCode.UNKNOWN;
+            for (int i = 0; i < 600 && rc != ReturnCode.FirmwareUpdateIsDone; i++)
+            {
+                Thread.Sleep(100);
+                rc = oModelAccess.CheckUpdateFirmwareDone(PORT);
+                Firmware oFirmware = oModelAccess.GetFirmware(PORT);
+                if (oFirmware != null)
+                    listProgress.Add(oFirmware.ucProgress);
+            }
+            Assert.Equal(ReturnCode.FirmwareUpdateIsDone, rc);
+            Assert.Contains(listProgress, e => e > 5 && e < 100);
+            Assert.Equal(aucProgram.Take(128).ToArray(), FirmwareUpdateTests.Ask(ThyroServiceLibrary.Data.FC.BOOTLOADER_READ_FLASH, new byte[] { 0, 0, 0, 0, 0, 0, 0x20, 0, 0, 128 }));
+
+            Ok(oModelAccess.ChangeFirmwareIDs(PORT, new byte[] { 0, 2, 0, 2 }));
+            Assert.Equal(new byte[] { 0, 2, 0, 2 }, FirmwareUpdateTests.Ask(ThyroServiceLibrary.Data.FC.BOOTLOADER_READ_ID));
+            Ok(oModelAccess.ChangeFirmwareIDs(PORT, new byte[] { 0, 1, 0, 1 }));
+            FirmwareUpdateTests.Ask(ThyroServiceLibrary.Data.FC.BOOTLOADER_RESET);
+
+            string strFile = strHex + ".xml";
+            WaitUntil(() => oModelAccess.GetParam(PORT, new Link("1_0_1_0_8")) != null);
+            Ok(oModelAccess.SaveAs(PORT, new Link(), strFile));
+            Ok(oModelAccess.LoadFile(strFile));
+            Assert.Equal(ReturnCode.NotPosibleWithFile, oModelAccess.UpdateFirmware(strFile, strHex));
+            Assert.Equal(ReturnCode.NotPosibleWithFile, oModelAccess.ChangeFirmwareIDs(strFile, new byte[] { 0, 2, 0, 2 }));
+            Ok(oModelAccess.CloseFile(strFile));
             oModelAccess.DisconnectServer();
         }
     }

@@ -30,13 +30,13 @@ namespace ThyroTests
         }
 
         /// <summary>The flash image from BOOT to the end of the program: boot block, one firmware block.</summary>
-        public static byte[] Image(uint unFirmwareID, byte[] aucProgram)
+        public static byte[] Image(uint unFirmwareID, byte[] aucProgram, byte ucDay = 1)
         {
             byte[] aucImage = Enumerable.Repeat((byte)0xFF, PROGRAM - BOOT + aucProgram.Length).ToArray();
             Array.Clear(aucImage, 0, BOOTBLOCK_LENGTH);
             aucProgram.CopyTo(aucImage, PROGRAM - BOOT);
             Put(aucImage, 0, BOOTBLOCK_LENGTH - 8, 4);
-            new byte[] { 0x07, 0xEA, 12, 1, 8, 30, 0, 0 }.CopyTo(aucImage, 12); // 2026-12-01 08:30
+            new byte[] { 0x07, 0xEA, 12, ucDay, 8, 30, 0, 0 }.CopyTo(aucImage, 12); // 2026-12-ucDay 08:30
             for (int i = 0; i < 32; i++)
             {
                 Put(aucImage, 64 + i * 64, i == 0 ? unFirmwareID : uint.MaxValue, 4);
@@ -83,7 +83,7 @@ namespace ThyroTests
         }
 
         /// <summary>A telegram straight to the stand-in, to look at what it holds.</summary>
-        private static byte[] Ask(FC oFC, byte[] aucData = null)
+        internal static byte[] Ask(FC oFC, byte[] aucData = null)
         {
             Server.s_ucNextTelegramm = 2;
             ChannelEthernet oChannel = new ChannelEthernet(new PortInformation { m_oIPAddress = IPAddress.Loopback, m_strPortName = PORT });
