@@ -11,7 +11,26 @@ namespace ThyroWCFLibrary.Alignment
     /// </summary>
     internal class HWParam
     {
-        private static Dictionary<string, ulong> s_dictOriginal = new Dictionary<string, ulong>();     // Schlüssel: Strasse + Link
+        /// <summary>
+        /// Ursprünglicher Wert eines Parameters an einer Strasse
+        /// </summary>
+        private class Original
+        {
+            internal string strLocation;
+            internal Link   oLink;
+            internal ulong  ulValue;
+
+            /// <summary>
+            /// Gehört der Wert zur Strasse und zum SubDevice (null: alle)?
+            /// </summary>
+            internal bool IsPart(string strLocationSD, Link oLinkSD)
+            {
+                return (strLocationSD == null || strLocation == strLocationSD) &&
+                    (oLinkSD == null || (oLink.uc1GroupSubDeviceID == oLinkSD.uc1GroupSubDeviceID && oLink.uc2SubDeviceInstance == oLinkSD.uc2SubDeviceInstance));
+            }
+        }
+
+        private static List<Original> s_listOriginal = new List<Original>();
         private static object s_oLock = new object();
 
         private Link   m_oLink;                         // Parameter
@@ -34,22 +53,6 @@ namespace ThyroWCFLibrary.Alignment
             m_bMask = true;
         }
 
-        private static string Key(string strLocation, Link oLink)
-        {
-            return strLocation + "|" + oLink.GetString();
-        }
-
-        /// <summary>
-        /// Gehört der gemerkte Wert zur Strasse und zum SubDevice (null: alle)?
-        /// </summary>
-        private static bool IsPart(string strKey, string strLocation, Link oLinkSD)
-        {
-            string[] astrKey = strKey.Split('|');
-            Link oLink = new Link(astrKey[1]);
-            return (strLocation == null || astrKey[0] == strLocation) &&
-                (oLinkSD == null || (oLink.uc1GroupSubDeviceID == oLinkSD.uc1GroupSubDeviceID && oLink.uc2SubDeviceInstance == oLinkSD.uc2SubDeviceInstance));
-        }
-
         /// <summary>
         /// Parameter setzen, vorher den ursprünglichen Wert merken
         /// </summary>
@@ -60,8 +63,8 @@ namespace ThyroWCFLibrary.Alignment
                 return ReturnCode.Unknown_Param;
             lock (s_oLock)
             {
-                if (!s_dictOriginal.ContainsKey(Key(strLocation, m_oLink)))
-                    s_dictOriginal[Key(strLocation, m_oLink)] = oParam.ulValue;
+                if (!s_listOriginal.Exists(e => e.strLocation == strLocation && e.oLink.Equals(m_oLink)))
+                    s_listOriginal.Add(new Original { strLocation = strLocation, oLink = new Link(m_oLink), ulValue = oParam.ulValue });
             }
             if (m_bMask)
                 return Alignment.s_oModelAccess.WriteParamLong(strLocation, m_oLink, (oParam.ulValue & ~m_ulMask) | (m_ulValue & m_ulMask));
@@ -73,16 +76,14 @@ namespace ThyroWCFLibrary.Alignment
         /// </summary>
         internal static ReturnCode RestoreParam(string strLocation, Link oLinkSD)
         {
-            List<KeyValuePair<string, ulong>> listOriginal;
+            List<Original> listOriginal;
             lock (s_oLock)
             {
-                listOriginal = new List<KeyValuePair<string, ulong>>(s_dictOriginal);
+                listOriginal = s_listOriginal.FindAll(e => e.IsPart(strLocation, oLinkSD));
             }
-            foreach (KeyValuePair<string, ulong> oOriginal in listOriginal)
+            foreach (Original oOriginal in listOriginal)
             {
-                if (!IsPart(oOriginal.Key, strLocation, oLinkSD))
-                    continue;
-                ReturnCode rc = Alignment.s_oModelAccess.WriteParamLong(strLocation, new Link(oOriginal.Key.Split('|')[1]), oOriginal.Value);
+                ReturnCode rc = Alignment.s_oModelAccess.WriteParamLong(strLocation, oOriginal.oLink, oOriginal.ulValue);
                 if (rc.IsError())
                     return rc;
             }
@@ -96,11 +97,7 @@ namespace ThyroWCFLibrary.Alignment
         {
             lock (s_oLock)
             {
-                foreach (string strKey in new List<string>(s_dictOriginal.Keys))
-                {
-                    if (IsPart(strKey, strLocation, oLinkSD))
-                        s_dictOriginal.Remove(strKey);
-                }
+                s_listOriginal.RemoveAll(e => e.IsPart(strLocation, oLinkSD));
             }
         }
     }

@@ -210,16 +210,7 @@ namespace ThyroServiceLibrary.Management
         int n = Array.IndexOf (aun, (uint)ucFirstSubDevice);
         if (n >= 0)
         {
-          String strPathName = new Uri (System.Reflection.Assembly.GetExecutingAssembly ().GetName ().CodeBase).LocalPath;
-          strPathName = Path.GetDirectoryName (strPathName);
-          if (ucVersion <= 1)
-          {
-            strPathName = Path.Combine (strPathName, "Resources", String.Format ("Virtual_L{0}.exe", ucFirstSubDevice));
-          }
-          else
-          {
-            strPathName = Path.Combine (strPathName, "Resources", String.Format ("Virtual_L{0}v{1}.exe", ucFirstSubDevice, ucVersion));
-          }
+          String strPathName = ChannelVirtual.GetFileName (ucFirstSubDevice, ucVersion);
           HelperClass.Helper.WriteStringToLogFile (String.Format (@"__VirtualCanOpen File name: {0}", strPathName));
           System.IO.FileStream of = System.IO.File.OpenRead (strPathName);
           of.Close ();
