@@ -26,7 +26,7 @@ namespace ThyroTests
             public void NewInfo(Proxy.Information oInfo) { listInfo.Add(oInfo); }
         }
 
-        private static void WaitUntil(Func<bool> oCondition, int nSeconds = 30, [System.Runtime.CompilerServices.CallerLineNumber] int nLine = 0)
+        internal static void WaitUntil(Func<bool> oCondition, int nSeconds = 30, [System.Runtime.CompilerServices.CallerLineNumber] int nLine = 0)
         {
             for (int i = 0; i < nSeconds * 10 && !oCondition(); i++)
             {
@@ -101,7 +101,7 @@ namespace ThyroTests
             Assert.Equal(ReturnCode.DisconnectFromServer, oModelAccess.DoOrder("", new Link(), OrderCode.CheckAlive));
         }
 
-        private static void Ok(ReturnCode rc, [System.Runtime.CompilerServices.CallerLineNumber] int nLine = 0)
+        internal static void Ok(ReturnCode rc, [System.Runtime.CompilerServices.CallerLineNumber] int nLine = 0)
         {
             Assert.True(rc == ReturnCode.OK, rc + " in line " + nLine);
         }
@@ -154,7 +154,7 @@ namespace ThyroTests
             Ok(oModelAccess.WriteParam(strFile, new Link("1_0_0_0_0"), (uint)5));
             Assert.Equal(ReturnCode.NotSame_ParamDevice, oModelAccess.CheckTransmitTo(strFile, oSD, PORT, oSD));
             Assert.Equal(ReturnCode.NotSame_ParamDevice, oModelAccess.TransmitTo(strFile, oSD, PORT, oSD));
-            Ok(oModelAccess.WriteParam(strFile, new Link("1_0_0_0_0"), (uint)0));
+            Ok(oModelAccess.WriteParam(strFile, new Link("1_0_0_0_0"), (uint)1));
 
             // the file becomes a virtual device served by the stand-in, its values copied in
             Assert.Equal(ReturnCode.FileCanSwitchToVirtual, oModelAccess.CanSwitchToVirtual(strFile));

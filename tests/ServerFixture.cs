@@ -22,7 +22,7 @@ namespace ThyroTests
 
         public ServerFixture()
         {
-            Start(Path.Combine(s_strRoot, "stubs", "ThyroDevice", "bin", Configuration(), "net48", "ThyroDevice.exe"), "Thyro device stand-in at");
+            StartDevice();
             StartHost();
         }
 
@@ -41,15 +41,20 @@ namespace ThyroTests
             return strDir;
         }
 
+        public Process StartDevice(string strArgs = "")
+        {
+            return Start(Path.Combine(s_strRoot, "stubs", "ThyroDevice", "bin", Configuration(), "net48", "ThyroDevice.exe"), "Thyro device stand-in at", strArgs);
+        }
+
         public Process StartHost()
         {
             oHost = Start(Path.Combine(s_strRoot, "001_source", "ThyroService", "bin", Configuration(), "net48", "ThyroService.exe"), "ThyroService runs at");
             return oHost;
         }
 
-        private Process Start(string strExe, string strReady)
+        private Process Start(string strExe, string strReady, string strArgs = "")
         {
-            ProcessStartInfo oInfo = new ProcessStartInfo("mono", "\"" + strExe + "\"")
+            ProcessStartInfo oInfo = new ProcessStartInfo("mono", "\"" + strExe + "\" " + strArgs)
             {
                 UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, WorkingDirectory = Path.GetDirectoryName(strExe)
             };
@@ -122,12 +127,12 @@ namespace ThyroTests
             return WaitFor(e => e.m_unInfoTyp == (uint)oTyp, nSeconds, nLine);
         }
 
-        /// <summary>Opens the telegram gate and asks for the stand-in at 127.0.0.1, waits until its device is read.</summary>
-        public void ConnectDevice()
+        /// <summary>Opens the telegram gate and asks for the stand-in at the address (default 127.0.0.1).</summary>
+        public void ConnectDevice(string strAddress = "127.0.0.1")
         {
             Assert.Equal(0u, oService.DoOrder("1", null, (byte)OrderCode.SetVersion));
             Assert.Equal(0u, oService.DoOrder("", null, (byte)OrderCode.ContinuousTelegramm));
-            Assert.Equal(0u, oService.DoOrder("127.0.0.1", null, (byte)OrderCode.CheckIPAddress));
+            Assert.Equal(0u, oService.DoOrder(strAddress, null, (byte)OrderCode.CheckIPAddress));
         }
 
         public void Dispose()

@@ -166,7 +166,7 @@ namespace ThyroTests
             Assert.Equal(ReturnCode.ComPort_IsOpen, oChannel.Open());
             Telegram oNumber = oChannel.SendTelegram(new Telegram(FC.READ_DEVICE_NUMBER));
             Assert.Equal("THYRO-AX-STANDIN", System.Text.Encoding.ASCII.GetString(oNumber.GetDataIn()));
-            Telegram oValue = oChannel.SendTelegram(new Telegram(FC.READ_PAR_VALUE_ONE, new Link("1_0_1_0_4")));
+            Telegram oValue = oChannel.SendTelegram(new Telegram(FC.READ_PAR_VALUE_ONE, new Link("1_0_0_0_0")));
             Assert.Equal(ReturnCode.OK, oValue.GetStatus());
             Assert.Equal(new byte[] { 0, 0, 0, 1 }, oValue.GetDataIn());
             Assert.Equal(ReturnCode.Link, oChannel.SendTelegram(new Telegram(FC.READ_PAR_VALUE_ONE, new Link("9_0_1_0_4"))).GetStatus());

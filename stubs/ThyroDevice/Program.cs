@@ -2,7 +2,8 @@
 // can't be had here, so that the service library's code can run: a plain Thyro with one group of
 // sub-devices, answering the telegrams of 001_source (framing as stated in Telegram.cs) from the
 // small device it holds and storing what is written.
-//   ThyroDevice.exe [address ...]            TCP 8552 and UDP 8552 ("Thyro-Request" -> "Thyro-Response"), default 127.0.0.1
+//   ThyroDevice.exe [--group g] [address ...] TCP 8552 and UDP 8552 ("Thyro-Request" -> "Thyro-Response"), default group 1
+//                                            at 127.0.0.1; group 0 is the Thyro-AX power unit that the client's alignment calibrates
 //   ThyroDevice.exe --stdio [group [version]] telegrams over standard input/output (virtual device)
 using System;
 using System.Collections.Generic;
@@ -41,13 +42,14 @@ namespace ThyroDevice
         public List<Param> listParam = new List<Param>();
     }
 
-    /// <summary>The device: one group of sub-devices with one sub-device, its parameters, data logger and bootloader.</summary>
+    /// <summary>The device: one group of sub-devices with one sub-device, its parameters, data logger and bootloader.
+    /// Group 0 also has the calibration assemblies of the client's Cal_G0_AX and inputs that measure an alignment rig.</summary>
     internal class Device
     {
         // property bits as the service reads them: flags, type << 8, unit << 13
         private const uint W = 0x0A, R = 0x02, AV = 0x12, PW = 0x4A;
-        private const uint U32 = 2 << 8, F32 = 8 << 8, U8 = 0, CS = 12 << 8, CM = 13 << 8, CE = 14 << 8;
-        private const uint VOLT = 0 << 13, AMP = 2 << 13, WATT = 3 << 13, PCT = 12 << 13, NUM = 15 << 13, UTC = 21u << 13, STR = 25u << 13, HOUR = 7 << 13, KWH = 27u << 13, BITS = 14 << 13;
+        private const uint U32 = 2 << 8, S32 = 6 << 8, F32 = 8 << 8, U8 = 0, CS = 12 << 8, CM = 13 << 8, CE = 14 << 8;
+        private const uint VOLT = 0 << 13, AMP = 2 << 13, WATT = 3 << 13, PCT = 12 << 13, NUM = 15 << 13, UTC = 21u << 13, STR = 25u << 13, HOUR = 7 << 13, KWH = 27u << 13, BITS = 14 << 13, TEMP = 11 << 13;
 
         public const byte FLASH_ID = 0x00, FLASH_BOOT = 0x10, FLASH_PROGRAM = 0x20; // block addresses in 0x100 steps
         public readonly byte ucGroup;
@@ -71,15 +73,19 @@ namespace ThyroDevice
         {
             this.ucGroup = ucGroup;
             m_unRtcBase = (uint)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
-            Add(0, "Type", 0, "Identification", new Param(0, "TYPE", R | U32 | NUM, 0, 0, 0xFFFFFFFF), new Param(1, "VERSION", R | U32 | NUM, ucVersion, 0, 255));
+            Add(0, "Type", 0, "Identification", new Param(0, "TYPE", R | U32 | NUM, ucGroup, 0, 0xFFFFFFFF), new Param(1, "VERSION", R | U32 | NUM, ucVersion, 0, 255));
             Add(1, "Settings", 0, "Control", new Param(0, "SETPOINT", W | F32 | PCT, F(50), F(0), F(100)), new Param(1, "MODE", W | U32 | NUM, 1, 0, 3),
-                new Param(2, "SERVICE", PW | U32 | NUM, 0, 0, 1000), new Param(3, "LIMIT", W | U32 | NUM, 100, 10, 200), new Param(4, "PHASES", R | U8 | NUM, 1, 1, 3),
+                new Param(2, "SERVICE", PW | U32 | NUM, 0, 0, 1000), new Param(3, "LIMIT", W | U32 | NUM, 100, 10, 200), new Param(4, "LTYPE", R | U8 | NUM, 0, 0, 2),
                 new Param(5, "RTC", W | U32 | UTC, 0, 0, 0xFFFFFFFF), new Param(6, "NAME", W | CS | STR, S("Thyr"), 0, 0xFFFFFFFF),
                 new Param(7, "NAME", W | CM | STR, S("o-AX"), 0, 0xFFFFFFFF), new Param(8, "NAME", W | CE | STR, S(" L1"), 0, 0xFFFFFFFF));
             Add(2, "Actual values", 0, "Measure", new Param(0, "U", AV | F32 | VOLT, 0, 0, 0), new Param(1, "I", AV | F32 | AMP, 0, 0, 0),
                 new Param(2, "P", AV | F32 | WATT, 0, 0, 0), new Param(3, "STATUS", AV | U32 | BITS, 0, 0, 0), new Param(4, "OPHOURS", AV | U32 | HOUR, 0, 0, 0),
                 new Param(5, "ENERGY", AV | U32 | KWH, 0, 0, 0));
             Add(0xC0, "Data logger", 0, "Log", new Param(0, "ENTRY", AV | U32 | NUM, 0, 0, 0xFFFFFFFF), new Param(1, "U", AV | F32 | VOLT, 0, 0, 0), new Param(2, "I", AV | F32 | AMP, 0, 0, 0));
+            if (ucGroup == 0)
+            {
+                AddCalibration();
+            }
             foreach (Param oParam in AllParams())
             {
                 m_dictFactory[oParam] = m_dictCustomer[oParam] = oParam.unValue;
@@ -101,7 +107,7 @@ namespace ThyroDevice
         private IEnumerable<Param> AllParams() { return m_listPA.SelectMany(e => e.listParam); }
         private ParamAssembly GetPA(byte[] aucLink) { return m_listPA.Find(e => e.ucGroupID == aucLink[2] && e.ucInstance == aucLink[3]); }
         private Param GetParam(byte[] aucLink) { ParamAssembly oPA = GetPA(aucLink); return (oPA == null) ? null : oPA.listParam.Find(e => e.ucID == aucLink[4]); }
-        private Param GetParam(byte ucGroup, byte ucID) { return GetParam(new byte[] { 0, 0, ucGroup, 0, ucID }); }
+        private Param GetParam(byte ucGroup, int nID, byte ucInstance = 0) { return GetParam(new byte[] { 0, 0, ucGroup, ucInstance, (byte)nID }); }
 
         #region values
         /// <summary>Actual values follow from the stored settings.</summary>
@@ -113,6 +119,10 @@ namespace ThyroDevice
             GetParam(2, 2).unValue = F(fU * fU / 10f);
             GetParam(2, 3).unValue = (m_bRegulator ? 1u : 0u) | (m_bError ? 2u : 0u) | (m_bHwTest ? 4u : 0u);
             GetParam(1, 5).unValue = m_unRtcBase + (uint)(DateTime.UtcNow - m_oRtcSet).TotalSeconds;
+            if (ucGroup == 0)
+            {
+                UpdateCalibration();
+            }
         }
 
         /// <summary>A new data logger entry (called every few seconds): entry number, U, I.</summary>
@@ -140,6 +150,70 @@ namespace ThyroDevice
                 oParam.unValue = oGetValue(oParam);
             }
             m_ucChangeSub |= 0x02;
+        }
+        #endregion
+
+        #region calibration (group 0)
+        // The alignment rig wired to the power unit applies voltage and current at SETPOINT % of their range, 80 % of each
+        // setpoint input's range and 25 °C. The inputs measure them with these errors; each offset step takes 0.1 % off.
+        private static readonly float[] s_afGain = { 0.98f, 1.02f }, s_afError = { 0.3f, 0.32f }; // voltage, current
+        private const float SETPOINT_GAIN = 1.03f, TEMPERATURE_ERROR = 1.5f, OFFSET_STEP = 0.1f;
+        // first parameter (scale, offset, scale transformer, offset eff.) of the ranges R1..R4, Rx in assembly 132
+        private static readonly byte[][] s_aaucRange = { new byte[] { 30, 34, 38, 42, 48 }, new byte[] { 5, 9, 13, 17, 24 } };
+
+        private void AddCalibration()
+        {
+            m_listPA[1].listParam.Add(new Param(10, "EXTERN", W | U32 | BITS, 0, 0, 3)); // bit 0 voltage, bit 1 current in range Rx
+            for (byte i = 0; i < 2; i++)
+            {
+                Add(81, "Setpoint input", i, "Input " + (i + 1), new Param(0, "RANGE", W | U32 | NUM, 0, 0, 2), new Param(1, "MIN", W | U32 | NUM, 0, 0, 0x8000),
+                    new Param(2, "MAX", W | U32 | NUM, 0x8000, 0, 0x8000), new Param(4, "RAW", AV | U32 | NUM, 0, 0, 0xFFFFFFFF), new Param(5, "CAL5V", W | F32 | NUM, F(1), F(0), F(2)),
+                    new Param(6, "CAL10V", W | F32 | NUM, F(1), F(0), F(2)), new Param(7, "CAL20MA", W | F32 | NUM, F(1), F(0), F(2)));
+            }
+            Add(82, "Output", 1, "Analog outputs", new Param(0, "VALUE", W | U32 | NUM, 0, 0, 0x8000));
+            for (byte i = 0; i < 3; i++)
+            {
+                Add(92, "Analog output", i, "Output " + (i + 1), new Param(0, "AVERAGE", W | U32 | NUM, 0, 0, 2), new Param(1, "RANGE", W | U32 | NUM, 0, 0, 2),
+                    new Param(2, "PHASE", W | U32 | NUM, 0, 0, 3), new Param(3, "VALUE", W | U32 | NUM, 0, 0, 255), new Param(4, "VALUEPH", W | U32 | NUM, 0, 0, 3),
+                    new Param(5, "SCALEMIN", W | F32 | PCT, F(0), F(0), F(100)), new Param(6, "SCALEMAX", W | F32 | PCT, F(100), F(0), F(100)),
+                    new Param(8, "CAL10V", W | F32 | NUM, F(1), F(0), F(2)), new Param(9, "OFF10V", W | S32 | NUM, 0, 0xFFFF8000, 0x7FFF),
+                    new Param(10, "CAL20MA", W | F32 | NUM, F(1), F(0), F(2)), new Param(11, "OFF20MA", W | S32 | NUM, 0, 0xFFFF8000, 0x7FFF));
+            }
+            Add(130, "Inputs", 0, "Measure", new Param(0, "U", AV | F32 | PCT, 0, 0, 0), new Param(1, "I", AV | F32 | PCT, 0, 0, 0), new Param(6, "TEMP", AV | F32 | TEMP, 0, 0, 0));
+            List<Param> listCal = new List<Param> { new Param(0, "URANGE", W | U32 | NUM, 0, 0, 3), new Param(1, "IRANGE", W | U32 | NUM, 0, 0, 3) };
+            for (int n = 1; n >= 0; n--)
+            {
+                for (int r = 0; r < 5; r++)
+                {
+                    byte uc = s_aaucRange[n][r];
+                    string str = (n == 0 ? "U" : "I") + (r < 4 ? (r + 1).ToString() : "X");
+                    listCal.Add(new Param(uc, str + "SCALE", W | F32 | NUM, F(1), F(0), F(2)));
+                    listCal.Add(new Param((byte)(uc + 1), str + "OFFSET", W | U8 | NUM, 0, 0, 255));
+                    listCal.Add(new Param((byte)(uc + 2), str + "SCTR", W | F32 | NUM, F(1), F(0), F(2)));
+                    listCal.Add(new Param((byte)(uc + 3), str + "OFFEFF", W | F32 | PCT, F(0), F(-100), F(100)));
+                }
+            }
+            listCal.Add(new Param(52, "TOFFSET", W | F32 | TEMP, F(0), F(-20), F(20)));
+            Add(132, "Calibration", 0, "Inputs", listCal.ToArray());
+        }
+
+        /// <summary>What the inputs measure with the stored ranges and calibration values.</summary>
+        private void UpdateCalibration()
+        {
+            float fInput = ToF(GetParam(1, 0).unValue);
+            for (byte n = 0; n < 2; n++)
+            {
+                bool bExtern = (GetParam(1, 10).unValue & (1u << n)) != 0;
+                byte uc = s_aaucRange[n][bExtern ? 4 : Math.Min(GetParam(132, n).unValue, 3u)];
+                float fRaw = fInput * s_afGain[n] + s_afError[n] - OFFSET_STEP * GetParam(132, uc + 1).unValue;
+                GetParam(130, n).unValue = F(fRaw * ToF(GetParam(132, uc).unValue) * ToF(GetParam(132, uc + 2).unValue) - ToF(GetParam(132, uc + 3).unValue));
+            }
+            for (byte i = 0; i < 2; i++)
+            {
+                float fCal = ToF(GetParam(81, 5 + (int)Math.Min(GetParam(81, 0, i).unValue, 2u), i).unValue);
+                GetParam(81, 4, i).unValue = (uint)(0.8f * 0x8000 * SETPOINT_GAIN * fCal);
+            }
+            GetParam(130, 6).unValue = F(25f + TEMPERATURE_ERROR + ToF(GetParam(132, 52).unValue));
         }
         #endregion
 
@@ -438,7 +512,8 @@ namespace ThyroDevice
         private static void Main(string[] astrArgs)
         {
             bool bStdio = astrArgs.Length > 0 && astrArgs[0] == "--stdio";
-            byte ucGroup = (bStdio && astrArgs.Length > 1) ? byte.Parse(astrArgs[1]) : (byte)1;
+            bool bGroup = astrArgs.Length > 1 && astrArgs[0] == "--group";
+            byte ucGroup = ((bStdio && astrArgs.Length > 1) || bGroup) ? byte.Parse(astrArgs[1]) : (byte)1;
             byte ucVersion = (bStdio && astrArgs.Length > 2) ? byte.Parse(astrArgs[2]) : (byte)1;
             Device oDevice = new Device(ucGroup, ucVersion);
             new Thread(() => { while (true) { Thread.Sleep(2000); oDevice.Log(); } }) { IsBackground = true }.Start();
@@ -447,7 +522,7 @@ namespace ThyroDevice
                 Serve(oDevice, Console.OpenStandardInput(), Console.OpenStandardOutput());
                 return;
             }
-            IEnumerable<string> astrAddress = astrArgs.Length > 0 ? astrArgs : new[] { "127.0.0.1" };
+            IEnumerable<string> astrAddress = astrArgs.Skip(bGroup ? 2 : 0).DefaultIfEmpty("127.0.0.1");
             foreach (IPAddress oAddress in astrAddress.Select(IPAddress.Parse))
             {
                 TcpListener oListener = new TcpListener(oAddress, 8552);

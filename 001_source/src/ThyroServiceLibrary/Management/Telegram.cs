@@ -20,8 +20,8 @@ namespace ThyroServiceLibrary.Management
     internal class Telegram
     {
         #region fields
-        /// Größte erlaubte Datenlänge einer Antwort
-        public const int MAX_DATA_LENGTH = 1024;
+        /// Größte erlaubte Datenlänge einer Antwort (eine Parameterstruktur mit 255 Parametern braucht 6391 Byte)
+        public const int MAX_DATA_LENGTH = 8192;
 
         private FC m_oFC;
         private Link m_oLink;
