@@ -104,6 +104,14 @@ namespace ThyroTests
                 Assert.True(listInfo.TryTake(out oInfo, 5000));
                 return oInfo.m_strPortName;
             }
+            public string NextOfTest()
+            {
+                string strName;
+                while (!(strName = Next()).StartsWith("for "))
+                {
+                }
+                return strName;
+            }
         }
 
         [Fact]
@@ -118,13 +126,9 @@ namespace ThyroTests
             Thread.Sleep(300);
             Server.s_oPublisherList.AddInformation(InformationTyp.AddPort, "for A", null, null, oPublisherA);
             Server.s_oPublisherList.AddInformation(InformationTyp.AddPort, "for all", null, null, null);
-            Assert.Equal("for A", oCallbackA.Next());
-            Assert.Equal("for all", oCallbackA.Next());
-            string strB;
-            while ((strB = oCallbackB.Next()) != "for all")
-            {
-                Assert.NotEqual("for A", strB);
-            }
+            Assert.Equal("for A", oCallbackA.NextOfTest());
+            Assert.Equal("for all", oCallbackA.NextOfTest());
+            Assert.Equal("for all", oCallbackB.NextOfTest());
             oPublisherA.CloseQueue();
             oPublisherB.CloseQueue();
         }
