@@ -66,6 +66,7 @@ namespace ThyroTests
             }
             ModelAccess oModelAccess = new ModelAccess();
             oModelAccess.SetUseConfigFromFile(true);
+            System.Threading.Thread.Sleep(ServerFixture.SETTLE_MS);
             ClientServerTests.Ok(oModelAccess.ConnectServer("localhost", 8550));
             ClientServerTests.WaitUntil(() => oModelAccess.GetParam(AX, new Link("0_0_132_0_52")) != null);
             Func<string, ulong> Read = str => oModelAccess.ReadParam(AX, new Link(str)).m_ulValue;

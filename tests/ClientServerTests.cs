@@ -43,6 +43,7 @@ namespace ThyroTests
             oModelAccess.ModelChanged += (s, e) => Interlocked.Increment(ref nChanged);
             Assert.Equal(ReturnCode.DisconnectFromServer, oModelAccess.DoOrder("", new Link(), OrderCode.CheckAlive));
             oModelAccess.SetUseConfigFromFile(true);
+            Thread.Sleep(ServerFixture.SETTLE_MS);
             Assert.Equal(ReturnCode.OK, oModelAccess.ConnectServer("localhost", 8550));
             Assert.True(oModelAccess.IsConnected());
             Callback oCallback = new Callback();
@@ -116,6 +117,7 @@ namespace ThyroTests
         {
             ModelAccess oModelAccess = new ModelAccess();
             oModelAccess.SetUseConfigFromFile(true);
+            Thread.Sleep(ServerFixture.SETTLE_MS);
             Ok(oModelAccess.ConnectServer("localhost", 8550));
             oModelAccess.DoOrder("", new Link(), OrderCode.ContinuousTelegramm);
             oModelAccess.DoOrder(PORT, new Link(), OrderCode.CheckIPAddress);
@@ -186,6 +188,7 @@ namespace ThyroTests
             Assert.Null(oModelAccess.GetFirmwareInfoFromHexFile(strBroken));
 
             oModelAccess.SetUseConfigFromFile(true);
+            Thread.Sleep(ServerFixture.SETTLE_MS);
             Ok(oModelAccess.ConnectServer("localhost", 8550));
             oModelAccess.DoOrder("", new Link(), OrderCode.ContinuousTelegramm);
             oModelAccess.DoOrder(PORT, new Link(), OrderCode.CheckIPAddress);

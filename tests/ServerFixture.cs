@@ -16,6 +16,7 @@ namespace ThyroTests
     public sealed class ServerFixture : IDisposable
     {
         public const string ADDRESS = "net.tcp://localhost:8550/ThyroServiceLibrary";
+        public const int SETTLE_MS = 1000; // Mono's net.tcp listener can lose a client that connects while the host still ends the last session (README)
         public static readonly string s_strRoot = FindRoot();
         private readonly List<Process> m_listProcess = new List<Process>();
         public Process oHost;
@@ -24,6 +25,12 @@ namespace ThyroTests
         {
             StartDevice();
             StartHost();
+            // Mono's callback formatter fills its serializer cache without a lock: the first callback goes alone
+            using (ServiceClient oClient = new ServiceClient())
+            {
+                Assert.Equal(0u, oClient.oService.DoOrder("1", null, (byte)OrderCode.SetVersion));
+                oClient.WaitFor(InformationTyp.RemovePort);
+            }
         }
 
         private static string Configuration()
@@ -97,6 +104,7 @@ namespace ThyroTests
 
         public ServiceClient()
         {
+            Thread.Sleep(ServerFixture.SETTLE_MS);
             m_oFactory = new DuplexChannelFactory<IThyroService>(new InstanceContext(this), new NetTcpBinding(), new EndpointAddress(ServerFixture.ADDRESS));
             oService = m_oFactory.CreateChannel();
         }
