@@ -65,9 +65,7 @@ namespace ThyroTests
                 oClient.WaitFor(e => e.m_strPortName == AX && e.m_unInfoTyp == (uint)ThyroServiceLibrary.Data.InformationTyp.AddParam && e.m_aucLink[2] == 132 && e.m_aucLink[4] == 52, 60);
             }
             ModelAccess oModelAccess = new ModelAccess();
-            oModelAccess.SetUseConfigFromFile(true);
-            System.Threading.Thread.Sleep(ServerFixture.SETTLE_MS);
-            ClientServerTests.Ok(oModelAccess.ConnectServer("localhost", 8550));
+            ClientServerTests.Ok(ClientServerTests.Connect(oModelAccess));
             ClientServerTests.WaitUntil(() => oModelAccess.GetParam(AX, new Link("0_0_132_0_52")) != null);
             Func<string, ulong> Read = str => oModelAccess.ReadParam(AX, new Link(str)).m_ulValue;
 

@@ -42,9 +42,7 @@ namespace ThyroTests
             int nChanged = 0;
             oModelAccess.ModelChanged += (s, e) => Interlocked.Increment(ref nChanged);
             Assert.Equal(ReturnCode.DisconnectFromServer, oModelAccess.DoOrder("", new Link(), OrderCode.CheckAlive));
-            oModelAccess.SetUseConfigFromFile(true);
-            Thread.Sleep(ServerFixture.SETTLE_MS);
-            Assert.Equal(ReturnCode.OK, oModelAccess.ConnectServer("localhost", 8550));
+            Assert.Equal(ReturnCode.OK, Connect(oModelAccess));
             Assert.True(oModelAccess.IsConnected());
             Callback oCallback = new Callback();
             oModelAccess.SetCallback(oCallback);
@@ -102,6 +100,14 @@ namespace ThyroTests
             Assert.Equal(ReturnCode.DisconnectFromServer, oModelAccess.DoOrder("", new Link(), OrderCode.CheckAlive));
         }
 
+        /// <summary>Connects with the endpoint of the test's App.config, after the wait that Mono's listener needs (ServerFixture.SETTLE_MS).</summary>
+        internal static ReturnCode Connect(ModelAccess oModelAccess)
+        {
+            oModelAccess.SetUseConfigFromFile(true);
+            Thread.Sleep(ServerFixture.SETTLE_MS);
+            return oModelAccess.ConnectServer("localhost", 8550);
+        }
+
         internal static void Ok(ReturnCode rc, [System.Runtime.CompilerServices.CallerLineNumber] int nLine = 0)
         {
             Assert.True(rc == ReturnCode.OK, rc + " in line " + nLine);
@@ -116,9 +122,7 @@ namespace ThyroTests
         public void DeviceFile_CopiedToTheDevice_AndSwitchedToVirtual()
         {
             ModelAccess oModelAccess = new ModelAccess();
-            oModelAccess.SetUseConfigFromFile(true);
-            Thread.Sleep(ServerFixture.SETTLE_MS);
-            Ok(oModelAccess.ConnectServer("localhost", 8550));
+            Ok(Connect(oModelAccess));
             oModelAccess.DoOrder("", new Link(), OrderCode.ContinuousTelegramm);
             oModelAccess.DoOrder(PORT, new Link(), OrderCode.CheckIPAddress);
             WaitUntil(() => oModelAccess.GetParam(PORT, new Link("1_0_1_0_8")) != null);
@@ -187,9 +191,7 @@ namespace ThyroTests
             System.IO.File.WriteAllText(strBroken, System.IO.File.ReadAllText(strHex).Replace(":20", ":21"));
             Assert.Null(oModelAccess.GetFirmwareInfoFromHexFile(strBroken));
 
-            oModelAccess.SetUseConfigFromFile(true);
-            Thread.Sleep(ServerFixture.SETTLE_MS);
-            Ok(oModelAccess.ConnectServer("localhost", 8550));
+            Ok(Connect(oModelAccess));
             oModelAccess.DoOrder("", new Link(), OrderCode.ContinuousTelegramm);
             oModelAccess.DoOrder(PORT, new Link(), OrderCode.CheckIPAddress);
             WaitUntil(() => oModelAccess.GetParam(PORT, new Link("1_0_1_0_8")) != null && oModelAccess.GetFirmware(PORT) != null);
