@@ -100,6 +100,15 @@ namespace ThyroTests
             Assert.Equal(ReturnCode.DisconnectFromServer, oModelAccess.DoOrder("", new Link(), OrderCode.CheckAlive));
         }
 
+        [Fact]
+        public void ModelAccess_ConnectServerWithTheEmbeddedConfig_ReturnsACodeUnderMono()
+        {
+            ModelAccess oModelAccess = new ModelAccess();
+            oModelAccess.SetUseConfigFromFile(false);
+            Assert.Equal(ReturnCode.DisconnectFromServer, oModelAccess.ConnectServer("localhost", 8550));
+            Assert.False(oModelAccess.IsConnected());
+        }
+
         /// <summary>Connects with the endpoint of the test's App.config, after the wait that Mono's listener needs (ServerFixture.SETTLE_MS).</summary>
         internal static ReturnCode Connect(ModelAccess oModelAccess)
         {

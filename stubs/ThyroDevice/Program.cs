@@ -509,6 +509,34 @@ namespace ThyroDevice
             return auc;
         }
 
+        private static UdpClient Bind(IPAddress oAddress)
+        {
+            UdpClient oUdp = new UdpClient();
+            oUdp.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true); // every stand-in also binds the broadcast's 0.0.0.0:8552
+            oUdp.Client.Bind(new IPEndPoint(oAddress, 8552));
+            return oUdp;
+        }
+
+        /// <summary>Answers "Thyro-Request" on oIn with "Thyro-Response" from each of aoOut.</summary>
+        private static void Answer(UdpClient oIn, IEnumerable<UdpClient> aoOut)
+        {
+            new Thread(() =>
+            {
+                byte[] aucResponse = Encoding.ASCII.GetBytes("Thyro-Response");
+                while (true)
+                {
+                    IPEndPoint oRemote = new IPEndPoint(IPAddress.Any, 0);
+                    if (Encoding.ASCII.GetString(oIn.Receive(ref oRemote)) == "Thyro-Request")
+                    {
+                        foreach (UdpClient oOut in aoOut)
+                        {
+                            oOut.Send(aucResponse, aucResponse.Length, oRemote);
+                        }
+                    }
+                }
+            }) { IsBackground = true }.Start();
+        }
+
         private static void Main(string[] astrArgs)
         {
             bool bStdio = astrArgs.Length > 0 && astrArgs[0] == "--stdio";
@@ -523,6 +551,7 @@ namespace ThyroDevice
                 return;
             }
             IEnumerable<string> astrAddress = astrArgs.Skip(bGroup ? 2 : 0).DefaultIfEmpty("127.0.0.1");
+            List<UdpClient> listUdp = new List<UdpClient>();
             foreach (IPAddress oAddress in astrAddress.Select(IPAddress.Parse))
             {
                 TcpListener oListener = new TcpListener(oAddress, 8552);
@@ -540,21 +569,12 @@ namespace ThyroDevice
                         }) { IsBackground = true }.Start();
                     }
                 }) { IsBackground = true }.Start();
-                UdpClient oUdp = new UdpClient(new IPEndPoint(oAddress, 8552));
-                new Thread(() =>
-                {
-                    byte[] aucResponse = Encoding.ASCII.GetBytes("Thyro-Response");
-                    while (true)
-                    {
-                        IPEndPoint oRemote = new IPEndPoint(IPAddress.Any, 0);
-                        if (Encoding.ASCII.GetString(oUdp.Receive(ref oRemote)) == "Thyro-Request")
-                        {
-                            oUdp.Send(aucResponse, aucResponse.Length, oRemote);
-                        }
-                    }
-                }) { IsBackground = true }.Start();
+                UdpClient oUdp = Bind(oAddress);
+                listUdp.Add(oUdp);
+                Answer(oUdp, new[] { oUdp });
                 Console.WriteLine("Thyro device stand-in at " + oAddress + ":8552 (TCP, UDP)");
             }
+            Answer(Bind(IPAddress.Any), listUdp); // the discovery broadcast: each address answers from itself
             Console.WriteLine("Press Enter to stop.");
             if (Console.ReadLine() == null)
             {

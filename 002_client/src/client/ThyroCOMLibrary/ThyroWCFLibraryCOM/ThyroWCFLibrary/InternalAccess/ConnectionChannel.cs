@@ -97,7 +97,7 @@ namespace ThyroWCFLibrary.InternalAccess
                     var fileMap = new ExeConfigurationFileMap { ExeConfigFilename = m_strPathConfig };
                     m_oConfiguration = ConfigurationManager.OpenMappedExeConfiguration(fileMap, ConfigurationUserLevel.None);
 
-                    m_oChannelFactory = new ConfigurationDuplexChannelFactory<IThyroService>(oInstanceContentStatus, "ThyroServiceLibrary.netTCPEndpoint", href, m_oConfiguration);
+                    m_oChannelFactory = NewChannelFactory(oInstanceContentStatus, href);
 
                     if (m_strConnectionUser == null)
                     {
@@ -115,6 +115,15 @@ namespace ThyroWCFLibrary.InternalAccess
                 return true;
             }
             return false;
+        }
+        //--------------------------------------------------------------------------------------------
+        // In a method of its own: where System.ServiceModel lacks ConfigurationDuplexChannelFactory (Mono), the
+        // TypeLoadException then comes from this call, after ReConnect has counted the error, and CheckException
+        // ends with DisconnectFromServer instead of failing to compile ReConnect again and again (stack overflow)
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private DuplexChannelFactory<IThyroService> NewChannelFactory(InstanceContext oInstanceContext, EndpointAddress oAddress)
+        {
+            return new ConfigurationDuplexChannelFactory<IThyroService>(oInstanceContext, "ThyroServiceLibrary.netTCPEndpoint", oAddress, m_oConfiguration);
         }
         //--------------------------------------------------------------------------------------------
         internal override void DoDispose()
