@@ -8,13 +8,7 @@ using Xunit;
 
 namespace ThyroTests
 {
-    /// <summary>The alignment has its own host and stand-ins (see README, Mono): the collections run one after the other.</summary>
-    [CollectionDefinition("Alignment")]
-    public class AlignmentCollection : ICollectionFixture<ServerFixture>
-    {
-    }
-
-    [Collection("Alignment")]
+    [Collection("Server")]
     public class AlignmentTests
     {
         private const string AX = "127.0.0.2"; // the stand-in as Thyro-AX power unit (group 0)
@@ -58,15 +52,12 @@ namespace ThyroTests
         [Fact]
         public void Alignment_CalibratesTheStandIn_RestoresAndForgetsHardwareParams()
         {
-            m_oFixture.StartDevice("--group 0 " + AX);
-            using (ServiceClient oClient = new ServiceClient())
-            {
-                oClient.ConnectDevice(AX);
-                oClient.WaitFor(e => e.m_strPortName == AX && e.m_unInfoTyp == (uint)ThyroServiceLibrary.Data.InformationTyp.AddParam && e.m_aucLink[2] == 132 && e.m_aucLink[4] == 52, 60);
-            }
+            System.Diagnostics.Process oDevice = m_oFixture.StartDevice("--group 0 " + AX);
             ModelAccess oModelAccess = new ModelAccess();
             ClientServerTests.Ok(ClientServerTests.Connect(oModelAccess));
-            ClientServerTests.WaitUntil(() => oModelAccess.GetParam(AX, new Link("0_0_132_0_52")) != null);
+            ClientServerTests.Ok(oModelAccess.DoOrder("", new Link(), OrderCode.ContinuousTelegramm));
+            ClientServerTests.Ok(oModelAccess.DoOrder(AX, new Link(), OrderCode.CheckIPAddress));
+            ClientServerTests.WaitUntil(() => oModelAccess.GetParam(AX, new Link("0_0_132_0_52")) != null, 120);
             Func<string, ulong> Read = str => oModelAccess.ReadParam(AX, new Link(str)).m_ulValue;
 
             Alignment oAlignment = new Alignment(oModelAccess);
@@ -120,6 +111,7 @@ namespace ThyroTests
             Assert.Equal(ReturnCode.OK, Assert.Single(oAlignment.RestoreParam()));
             Assert.Equal(1ul, Read("0_0_1_0_10"));
             oModelAccess.DisconnectServer();
+            m_oFixture.Stop(oDevice); // the host forgets it: later clients of the shared host get a smaller model
         }
     }
 }
