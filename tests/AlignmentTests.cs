@@ -8,7 +8,14 @@ using Xunit;
 
 namespace ThyroTests
 {
-    [Collection("Server")]
+    /// <summary>The alignment has its own host and stand-ins: under Mono the large model of the group-0 stand-in would slow
+    /// every later client of a shared host (README, Mono). The collections run one after the other.</summary>
+    [CollectionDefinition("Alignment")]
+    public class AlignmentCollection : ICollectionFixture<ServerFixture>
+    {
+    }
+
+    [Collection("Alignment")]
     public class AlignmentTests
     {
         private const string AX = "127.0.0.2"; // the stand-in as Thyro-AX power unit (group 0)
@@ -52,7 +59,7 @@ namespace ThyroTests
         [Fact]
         public void Alignment_CalibratesTheStandIn_RestoresAndForgetsHardwareParams()
         {
-            System.Diagnostics.Process oDevice = m_oFixture.StartDevice("--group 0 " + AX);
+            m_oFixture.StartDevice("--group 0 " + AX);
             ModelAccess oModelAccess = new ModelAccess();
             ClientServerTests.Ok(ClientServerTests.Connect(oModelAccess));
             ClientServerTests.Ok(oModelAccess.DoOrder("", new Link(), OrderCode.ContinuousTelegramm));
@@ -111,7 +118,6 @@ namespace ThyroTests
             Assert.Equal(ReturnCode.OK, Assert.Single(oAlignment.RestoreParam()));
             Assert.Equal(1ul, Read("0_0_1_0_10"));
             oModelAccess.DisconnectServer();
-            m_oFixture.Stop(oDevice); // the host forgets it: later clients of the shared host get a smaller model
         }
     }
 }

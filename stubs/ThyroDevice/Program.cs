@@ -61,6 +61,7 @@ namespace ThyroDevice
         private byte m_ucChangeDevice = 0, m_ucChangeSub = 0;
         private bool m_bRegulator = true, m_bHwTest = false, m_bError = false;
         private DateTime m_oRtcSet = DateTime.UtcNow;
+        private DateTime m_oOperatingSince = DateTime.UtcNow; // OPHOURS counts one "hour" per 2 s from here, so that a clear reads 0 for 2 s whenever it comes
         private uint m_unRtcBase;
         private byte[] m_aucCommand = null;
         private int m_nCommandPolls = 0;
@@ -131,7 +132,7 @@ namespace ThyroDevice
             lock (m_oLock)
             {
                 UpdateActualValues();
-                GetParam(2, 4).unValue++;
+                GetParam(2, 4).unValue = (uint)(DateTime.UtcNow - m_oOperatingSince).TotalSeconds / 2;
                 GetParam(2, 5).unValue += GetParam(2, 2).unValue == 0 ? 0u : 1u;
                 m_listLog.Add(new uint[] { m_unNextEntry, GetParam(2, 0).unValue, GetParam(2, 1).unValue });
                 GetParam(0xC0, 0).unValue = m_unNextEntry++;
@@ -365,7 +366,7 @@ namespace ThyroDevice
                     case 0x83: m_ucChangeDevice |= 0x01; break;
                     case 0x84: m_bRegulator = false; break;
                     case 0x85: m_bRegulator = true; break;
-                    case 0x86: GetParam(2, 4).unValue = 0; break;
+                    case 0x86: GetParam(2, 4).unValue = 0; m_oOperatingSince = DateTime.UtcNow; break;
                     case 0x87: GetParam(2, 5).unValue = 0; break;
                     case 0x88: foreach (Param oParam in AllParams()) m_dictFactory[oParam] = oParam.unValue; break;
                     case 0x89: SetValues(e => m_dictFactory[e]); break;
