@@ -8,8 +8,7 @@ using Xunit;
 
 namespace ThyroTests
 {
-    /// <summary>The alignment has its own host and stand-ins: under Mono the large model of the group-0 stand-in would slow
-    /// every later client of a shared host (README, Mono). The collections run one after the other.</summary>
+    /// <summary>The alignment has its own host and stand-ins (see README, Mono): the collections run one after the other.</summary>
     [CollectionDefinition("Alignment")]
     public class AlignmentCollection : ICollectionFixture<ServerFixture>
     {
@@ -60,11 +59,14 @@ namespace ThyroTests
         public void Alignment_CalibratesTheStandIn_RestoresAndForgetsHardwareParams()
         {
             m_oFixture.StartDevice("--group 0 " + AX);
+            using (ServiceClient oClient = new ServiceClient())
+            {
+                oClient.ConnectDevice(AX);
+                oClient.WaitFor(e => e.m_strPortName == AX && e.m_unInfoTyp == (uint)ThyroServiceLibrary.Data.InformationTyp.AddParam && e.m_aucLink[2] == 132 && e.m_aucLink[4] == 52, 60);
+            }
             ModelAccess oModelAccess = new ModelAccess();
             ClientServerTests.Ok(ClientServerTests.Connect(oModelAccess));
-            ClientServerTests.Ok(oModelAccess.DoOrder("", new Link(), OrderCode.ContinuousTelegramm));
-            ClientServerTests.Ok(oModelAccess.DoOrder(AX, new Link(), OrderCode.CheckIPAddress));
-            ClientServerTests.WaitUntil(() => oModelAccess.GetParam(AX, new Link("0_0_132_0_52")) != null, 120);
+            ClientServerTests.WaitUntil(() => oModelAccess.GetParam(AX, new Link("0_0_132_0_52")) != null);
             Func<string, ulong> Read = str => oModelAccess.ReadParam(AX, new Link(str)).m_ulValue;
 
             Alignment oAlignment = new Alignment(oModelAccess);
