@@ -66,6 +66,8 @@ namespace ThyroTests
             Assert.Equal(150ul, oModelAccess.GetParam(strFile, new Link("1_0_1_0_3")).ulValue);
             Assert.Single(oModelAccess.GetSubDevice(strFile, new Link("1_0")).oActualValues.listParamSetEntry);
             Assert.Equal(ReturnCode.OK, oModelAccess.WriteParamMinMax(strFile, new Link("1_0_1_0_3"), (uint)120, (uint)20, (uint)180));
+            Assert.Equal(ReturnCode.NotSame_ObjectType, oModelAccess.WriteParamMinMax(strFile, new Link("1_0_1_0_3"), 1.5f, 1f, 2f));
+            Assert.Equal(120ul, oModelAccess.GetParam(strFile, new Link("1_0_1_0_3")).ulValue);
             Assert.Equal(ReturnCode.OK, oModelAccess.Save(strFile, new Link()));
             Assert.Equal(ReturnCode.OK, oModelAccess.CloseFile(strFile));
             Assert.Equal(ReturnCode.OK, oModelAccess.LoadFile(strFile));
@@ -74,6 +76,9 @@ namespace ThyroTests
             Assert.Equal(20ul, oLimit.ulMin);
             Assert.Equal(180ul, oLimit.ulMax);
             Assert.Equal(ReturnCode.NotPosibleWithFile, oModelAccess.RegulatorOn(strFile, new Link("1_0")));
+            Assert.Equal(ReturnCode.DisconnectFromServer, oModelAccess.SwitchToVirtual(strFile));
+            Assert.Equal(LocationType.FILE, oModelAccess.GetLocation(strFile).oLocationType);
+            Assert.Equal(ReturnCode.DisconnectFromServer, oModelAccess.Reset("COM43", new Link("1_0")));
             Assert.Equal(ReturnCode.NotPosibleWithPort, oModelAccess.WriteParamMinMax("COM43", new Link("1_0_1_0_3"), (uint)120, (uint)20, (uint)180));
             Assert.Equal(ReturnCode.FileIsOpen, oModelAccess.LoadFile(strFile));
             Assert.Equal(ReturnCode.OK, oModelAccess.CloseFile(strFile));

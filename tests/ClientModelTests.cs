@@ -60,6 +60,15 @@ namespace ThyroTests
             Assert.Equal(140ul, oModelAccess.GetParam(PORT, new Link("1_0_1_0_3")).ulValue);
             Assert.Equal(2ul, oModelAccess.GetParam(PORT, new Link("1_0_1_0_1")).ulValue);
             Assert.True(oModelAccess.GetGroupParamAssembly(PORT, new Link("1_0_1")).ShowGroupParamAssembly());
+
+            // what the server sends before the callback is activated reaches the model on activation
+            ThyroWCFLibrary.InternalAccess.ThyroCallBackThread oCallBack = new ThyroWCFLibrary.InternalAccess.ThyroCallBackThread();
+            oCallBack.NewInfo(Info(InformationTyp.AddPort, "COM46", null, null));
+            System.Threading.Thread.Sleep(300);
+            oCallBack.ActivateCallback();
+            ClientServerTests.WaitUntil(() => oModelAccess.GetLocation("COM46") != null, 5);
+            oCallBack.Stop();
+            oSubscriber.NewInformation(Info(InformationTyp.RemovePort, "COM46", null, null));
         }
 
         [Fact]

@@ -64,6 +64,7 @@ namespace ThyroTests
             Assert.Equal(0u, oRead.m_unRC);
             Assert.Equal(ReturnCode.OK, oModelAccess.WriteParam(PORT, oLimit, (uint)oRead.m_ulValue + 1));
             Assert.Equal(oRead.m_ulValue + 1, oModelAccess.ReadParam(PORT, oLimit).m_ulValue);
+            Assert.NotEqual(0u, oModelAccess.ReadParam(PORT, new Link("1_0_1_0_99")).m_unRC);
             Assert.Equal(ReturnCode.NotSame_Type, oModelAccess.WriteParam(PORT, oLimit, 1.5f));
             Assert.Equal(ReturnCode.OK, oModelAccess.WriteParam(PORT, new Link("1_0_1_0_0"), 60.0f));
             Assert.Equal(60.0f, BitConverter.ToSingle(BitConverter.GetBytes((uint)oModelAccess.ReadParam(PORT, new Link("1_0_1_0_0")).m_ulValue), 0));

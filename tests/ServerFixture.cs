@@ -65,6 +65,7 @@ namespace ThyroTests
             {
                 UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, WorkingDirectory = Path.GetDirectoryName(strExe)
             };
+            oInfo.EnvironmentVariables["TZ"] = "Europe/Berlin"; // a host whose local time is not UTC, as most users' are
             Process oProcess = Process.Start(oInfo);
             string strLine;
             while ((strLine = oProcess.StandardOutput.ReadLine()) != null && !strLine.StartsWith(strReady))

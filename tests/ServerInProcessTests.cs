@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using ThyroServiceLibrary;
 using ThyroServiceLibrary.Data;
@@ -81,6 +82,8 @@ namespace ThyroTests
             oPA.AddParam(new InfoParam { ucParamID = 3, strSymbol = "LIMIT", ulValue = 100 });
             oPA.AddParam(new InfoParam { ucParamID = 3, strSymbol = "TWICE" });
             oGPA.AddParamAssembly(oPA);
+            oGPA.AddParamAssembly(new ParamAssembly(new InfoParamAssembly { ucInstance = 1 }, new Link(1, 0, 2, 255, 255)));
+            Assert.Single(oGPA.listParamAssembly);
             oSubDevice.AddGroupParamAssembly(oGPA);
 
             Param oParam = oSubDevice.GetParam(new Link("1_0_1_0_3"));
@@ -175,6 +178,16 @@ namespace ThyroTests
             Assert.Equal(new byte[] { 0, 0, 0, 1 }, oValue.GetDataIn());
             Assert.Equal(ReturnCode.Link, oChannel.SendTelegram(new Telegram(FC.READ_PAR_VALUE_ONE, new Link("9_0_1_0_4"))).GetStatus());
             oChannel.Close();
+
+            // a device that closes the connection before the stop byte: its last byte (CRC 0x0F) is not read again as stop
+            TcpListener oListener = new TcpListener(IPAddress.Parse("127.0.0.9"), 8552);
+            oListener.Start();
+            new Thread(() => { using (TcpClient oDevice = oListener.AcceptTcpClient()) { Thread.Sleep(200); oDevice.GetStream().Write(new byte[] { 0xF0, 0, 0, 1, 0, 1, 0x0F, 0, 0x0F }, 0, 9); } }).Start();
+            oChannel = new ChannelEthernet(new PortInformation { m_oIPAddress = IPAddress.Parse("127.0.0.9"), m_strPortName = "127.0.0.9" });
+            Assert.Equal(ReturnCode.ComPort_IsOpen, oChannel.Open());
+            Assert.NotEqual(ReturnCode.OK, oChannel.SendTelegram(new Telegram(FC.READ_DEVICE_NUMBER)).GetStatus());
+            oChannel.Close();
+            oListener.Stop();
         }
 
         [Fact]

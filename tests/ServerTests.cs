@@ -39,6 +39,8 @@ namespace ThyroTests
                 Assert.Equal(3, ((InfoParamLinkList)oClient.WaitFor(InformationTyp.AddDatalogger).m_oObject).aucValue.Length);
                 Assert.Equal(9, ((InfoParamLinkList)oClient.WaitFor(InformationTyp.AddActualValues).m_oObject).aucValue.Length);
                 oClient.WaitFor(InformationTyp.DeviceUpToDate);
+                ulong ulRtc = oClient.oService.ReadParam("127.0.0.1", new byte[] { 1, 0, 1, 0, 5 }).m_ulValue; // unit TIME_UTC
+                Assert.True(Math.Abs(ulRtc - (DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds) < 60, "RTC " + ulRtc);
                 Assert.Equal(3, ((InfoParamValueList)oClient.WaitFor(InformationTyp.AddDataloggerEntry).m_oObject).aulValue.Length);
                 Assert.Equal(9, ((InfoParamValueList)oClient.WaitFor(InformationTyp.AddActualValuesEntry).m_oObject).aulValue.Length);
 

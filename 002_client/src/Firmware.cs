@@ -57,7 +57,7 @@ namespace ThyroWCFLibrary
                 {
                     return ReturnCode.FirmwareLineToManyColon;
                 }
-                if (Regex.IsMatch(m_strLine, @"^[a-zA-Z0-9:]+$") == false)
+                if (Regex.IsMatch(m_strLine, @"^[a-fA-F0-9:]+$") == false)
                 {
                     return ReturnCode.FirmwareLineWrongChar;
                 }

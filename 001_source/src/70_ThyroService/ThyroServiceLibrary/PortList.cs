@@ -135,7 +135,6 @@ namespace ThyroServiceLibrary.Management
 
         private void CheckPortIsOpen(List<PortInformation> oNewPortList)
         {
-            ReturnCode oRC;
             try
             {
                 for (int nIdx = 0; nIdx < oNewPortList.Count; ++nIdx)
@@ -153,11 +152,11 @@ namespace ThyroServiceLibrary.Management
                             try
                             {
                                 oPortService = new PortService(oPortNew);    // Constructor PortService()
-                                oRC = oPortService.Start(); // Open Port
+                                ReturnCode oRC = oPortService.Start(); // Open Port
                                 if (oRC == ReturnCode.ComPort_IsOpen)  // Port ist offen, COM1 ist da
                                 {
                                     Helper.TraceWriteLine("Open new port " + oPortNew.m_strPortName);
-                                    lock (m_oOpenPortList)
+                                    lock (m_oLock)
                                     {
                                         m_oOpenPortList.Add(oPortService);
                                         oPortService.m_oInform.InformAddPort(oPortService.m_strPortName, null);

@@ -137,14 +137,14 @@ namespace ThyroServiceLibrary.Management
             }
             oBroadcastInfo.m_oIP = oIP;
             oBroadcastInfo.m_oSubnetMask = oSubnetMask;
-            oBroadcastInfo.m_oSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-            oBroadcastInfo.m_oIPEndPoint = new IPEndPoint(oBroadcastAddress, nPortSend);
-            oBroadcastInfo.m_oSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
-            oBroadcastInfo.m_oSocket.SendTo(aucBytesToSend, oBroadcastInfo.m_oIPEndPoint); // SEND
-            Console.WriteLine("Broadcast sent :" + oBroadcastInfo.m_oSocket.LocalEndPoint);
-
             try
             {
+                oBroadcastInfo.m_oSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                oBroadcastInfo.m_oIPEndPoint = new IPEndPoint(oBroadcastAddress, nPortSend);
+                oBroadcastInfo.m_oSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
+                oBroadcastInfo.m_oSocket.SendTo(aucBytesToSend, oBroadcastInfo.m_oIPEndPoint); // SEND
+                Console.WriteLine("Broadcast sent :" + oBroadcastInfo.m_oSocket.LocalEndPoint);
+
                 oBroadcastInfo.m_nPortReceive = ((IPEndPoint)oBroadcastInfo.m_oSocket.LocalEndPoint).Port;
 
                 oBroadcastInfo.m_oBindEndPoint = new IPEndPoint(IPAddress.Any, oBroadcastInfo.m_nPortReceive);

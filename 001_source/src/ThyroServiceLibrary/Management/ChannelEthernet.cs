@@ -227,7 +227,7 @@ namespace ThyroServiceLibrary.Management
 						    TelegramLog.AddInput(m_strPortName, aucByte[0]);
                         }
 					}
-                    while (oTelegram.SetNewInput(aucByte[0]));
+                    while (ucByte > 0 && oTelegram.SetNewInput(aucByte[0]));
 
 					TelegramLog.WriteInput(m_strPortName);
 

@@ -64,7 +64,7 @@ namespace ThyroServiceLibrary.FirmwareFile
             {
                 return ReturnCode.FirmwareLineToManyColon;
             }
-            if (!Regex.IsMatch(m_strLine, "^[a-zA-Z0-9:]+$"))
+            if (!Regex.IsMatch(m_strLine, "^[a-fA-F0-9:]+$"))
             {
                 return ReturnCode.FirmwareLineWrongChar;
             }

@@ -107,7 +107,7 @@ namespace ThyroServiceLibrary.Management
                     if (Array.Find(oSD.aoFC, e => e == FC.READ_CHANGE_STATE) != FC.READ_CHANGE_STATE)
                     {
                         //nothing to do
-                        break;
+                        continue;
                     }
 
                     oTelegram = new Telegram(FC.READ_CHANGE_STATE, oLink);
@@ -370,13 +370,16 @@ namespace ThyroServiceLibrary.Management
                                             {
                                                 bChanged = true;
                                             }
-                                            for (int counter3 = 0; counter3 < oPA.listParam.Count; counter3++)
+                                            else
                                             {
-                                                Param oParam = oPA.listParam[counter3];
-                                                Param oNewParam = oNewPA.listParam[counter3];
-                                                if (!oParam.oLink.Equals(oNewParam.oLink))
+                                                for (int counter3 = 0; counter3 < oPA.listParam.Count; counter3++)
                                                 {
-                                                    bChanged = true;
+                                                    Param oParam = oPA.listParam[counter3];
+                                                    Param oNewParam = oNewPA.listParam[counter3];
+                                                    if (!oParam.oLink.Equals(oNewParam.oLink))
+                                                    {
+                                                        bChanged = true;
+                                                    }
                                                 }
                                             }
 
@@ -928,7 +931,7 @@ namespace ThyroServiceLibrary.Management
             DateTime time = new DateTime(1970, 1, 1, 0, 0, 0, 0);
             uint ulNow;
 
-            ulNow = (uint)(DateTime.Now - time).TotalSeconds;
+            ulNow = (uint)(DateTime.UtcNow - time).TotalSeconds;
 
             //the time must be within 5 seconds
             if ((oParam.ulValue < (ulNow - 5)) || (oParam.ulValue > (ulNow + 5)))

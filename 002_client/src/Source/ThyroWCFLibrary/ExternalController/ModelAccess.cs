@@ -361,7 +361,6 @@ namespace ThyroWCFLibrary.ExternalController
                     if (s_oConnection != null)
                     {
                         oReturnReadParam=s_oConnection.ReadParam(strLocation, oLink);
-                        oReturnReadParam.m_unRC=(UInt32)ReturnCode.OK;
                         
                     }
                     else
@@ -597,7 +596,10 @@ namespace ThyroWCFLibrary.ExternalController
                             oInfoParam.ulMin = ulMin;
                             oInfoParam.ulMax = ulMax;
 
-                            oSubscriberWCF.NewInformation(oInformation); ;
+                            if (rc == ReturnCode.OK)
+                            {
+                                oSubscriberWCF.NewInformation(oInformation); ;
+                            }
                         }
                     }
                 }
@@ -1509,7 +1511,7 @@ namespace ThyroWCFLibrary.ExternalController
 
         public ReturnCode Reset(string strLocation, Link oLink)
         {
-            return s_oConnection.SendFunctionCode(strLocation, oLink, FC.RESET);
+            return SendFunctionCode(strLocation, oLink, FC.RESET);
 
         }
 
@@ -1922,7 +1924,10 @@ namespace ThyroWCFLibrary.ExternalController
                         return ReturnCode.Unknown_Location;
                     }
 
-
+                    if (s_oConnection == null)
+                    {
+                        return ReturnCode.DisconnectFromServer;
+                    }
                     ReturnCode rc = oLocation.ChangeType(LocationType.FILE2VIRTUAL);
                     if (rc != ReturnCode.OK)
                     {
@@ -1954,6 +1959,10 @@ namespace ThyroWCFLibrary.ExternalController
                     }
                     oLocation.oDevice.WaitUpToDate(5000);
                     rc = TransmitObjectTo(new ThyroWCFLibrary.Model.Link(), (Device)oDeviceSource, oLocation.strLocation, new ThyroWCFLibrary.Model.Link(), true);
+                    if (rc != ReturnCode.OK)
+                    {
+                        return rc;
+                    }
 
                 }
                 catch

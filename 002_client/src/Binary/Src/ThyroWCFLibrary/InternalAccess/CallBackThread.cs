@@ -47,6 +47,8 @@ namespace ThyroWCFLibrary.InternalAccess
             lock (m_oLock)
             {
                 m_bCallbackActive = true;
+                // Thread aufwecken: Informationen, die vorher kamen, warten schon
+                m_waitHandle.Set();
             }
         }
 

@@ -62,7 +62,7 @@ namespace ThyroServiceLibrary.Management.Model
             Link oLinkGroupOnly = oPA.oLink;
             oLinkGroupOnly.uc4ParamAssemblyInstance = 0xFF;
 
-            if (!oLink.Equals(m_oLink))
+            if (!oLinkGroupOnly.Equals(m_oLink))
             {
                 return;
             }
