@@ -14,7 +14,7 @@ namespace ThyroServiceLibrary
     {
         #region private Felder
         public static bool s_bContinue = true;
-        public static ThyroServiceLibrary.Management.ThreadCheckPorts s_oThreadCheckPorts = new ThyroServiceLibrary.Management.ThreadCheckPorts();
+        public static Management.ThreadCheckPorts s_oThreadCheckPorts = new Management.ThreadCheckPorts();
         public static Distribution.PublisherList s_oPublisherList = new Distribution.PublisherList();
         public static Management.PortListService s_oPortList;
         public static byte s_ucNextTelegramm = 0;

@@ -79,7 +79,7 @@ namespace ThyroServiceLibrary.Distribution
 
             if (dtSeitLetztem > 1200)
             {
-                oInformation.m_unInfoTyp = 0xFFFF;
+                oInformation.m_unInfoTyp = (uint)InformationTyp.CheckAlive;
                 oInformation.m_strPortName = null;
                 oInformation.m_aucLink = null;
                 oInformation.m_oObject = null;
@@ -118,7 +118,7 @@ namespace ThyroServiceLibrary.Distribution
                 {
                     Information oInfo = (Information)m_oInformationQueue.Dequeue();
 
-                    if ((m_unVersion == 0) && (oInfo.m_unInfoTyp == 0x80))
+                    if ((m_unVersion == 0) && (oInfo.m_unInfoTyp == (uint)InformationTyp.SendOtherInfos))
                     {
                         return GetNextInformation();
                     }

@@ -1,4 +1,6 @@
 using System;
+using ThyroServiceLibrary.Data;
+using ThyroServiceLibrary.HelperClass;
 
 namespace ThyroServiceLibrary.FirmwareFile
 {
@@ -7,7 +9,7 @@ namespace ThyroServiceLibrary.FirmwareFile
         internal uint m_unFWID;
         internal uint m_unFlashLength;
         internal ulong m_ulFlashSourceAdr;
-        internal ulong m_ulFlashDestimationAdr;
+        internal ulong m_ulFlashDestinationAdr;
         internal uint m_unCRC;
 
         internal FirmwareBlock()
@@ -20,43 +22,43 @@ namespace ThyroServiceLibrary.FirmwareFile
             m_unFWID = UInt32.MaxValue;
             m_unFlashLength = 0;
             m_ulFlashSourceAdr = 0;
-            m_ulFlashDestimationAdr = 0;
+            m_ulFlashDestinationAdr = 0;
             m_unCRC = 0;
         }
 
-        internal ThyroServiceLibrary.Data.ReturnCode SetData(byte[] aucData, int nPos, UInt64 ulAddressStart)
+        internal ReturnCode SetData(byte[] aucData, int nPos, UInt64 ulAddressStart)
         {
-            ThyroServiceLibrary.Data.ReturnCode nResult;
-            CRC32_Firmware oCRC32_Frimware = new CRC32_Firmware();
+            ReturnCode oRC;
+            CRC32_Firmware oCRC32_Firmware = new CRC32_Firmware();
 
             ClearAll();
 
-            m_unFWID = ThyroServiceLibrary.HelperClass.Helper.GetIntFromArray(aucData, nPos);
+            m_unFWID = Helper.GetIntFromArray(aucData, nPos);
 
             if (m_unFWID == UInt32.MaxValue)
             {
-                return ThyroServiceLibrary.Data.ReturnCode.OK;
+                return ReturnCode.OK;
             }
 
-            m_unFlashLength = ThyroServiceLibrary.HelperClass.Helper.GetIntFromArray(aucData, nPos + 4);
-            m_ulFlashSourceAdr = ThyroServiceLibrary.HelperClass.Helper.GetLongFromArray(aucData, nPos + 8);
-            m_ulFlashDestimationAdr = ThyroServiceLibrary.HelperClass.Helper.GetLongFromArray(aucData, nPos + 16);
+            m_unFlashLength = Helper.GetIntFromArray(aucData, nPos + 4);
+            m_ulFlashSourceAdr = Helper.GetLongFromArray(aucData, nPos + 8);
+            m_ulFlashDestinationAdr = Helper.GetLongFromArray(aucData, nPos + 16);
 
-            m_unCRC = ThyroServiceLibrary.HelperClass.Helper.GetIntFromArray(aucData, nPos + 24);
+            m_unCRC = Helper.GetIntFromArray(aucData, nPos + 24);
 
-            nResult = oCRC32_Frimware.CalcCRC(aucData, (int)(m_ulFlashSourceAdr - ulAddressStart), (int)m_unFlashLength);
+            oRC = oCRC32_Firmware.CalcCRC(aucData, (int)(m_ulFlashSourceAdr - ulAddressStart), (int)m_unFlashLength);
 
-            if (nResult != ThyroServiceLibrary.Data.ReturnCode.OK)
+            if (oRC != ReturnCode.OK)
             {
-                return nResult;
+                return oRC;
             }
 
-            if (oCRC32_Frimware.GetCRC() != m_unCRC)
+            if (oCRC32_Firmware.GetCRC() != m_unCRC)
             {
-                return ThyroServiceLibrary.Data.ReturnCode.FirmwareCRCBootBlock;
+                return ReturnCode.FirmwareCRCBootBlock;
             }
 
-            return ThyroServiceLibrary.Data.ReturnCode.OK;
+            return ReturnCode.OK;
         }
     }
 }

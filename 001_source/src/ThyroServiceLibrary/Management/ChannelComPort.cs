@@ -46,16 +46,16 @@ namespace ThyroServiceLibrary.Management
 
         internal override ReturnCode Open()
         {
-            ReturnCode nResult = ReturnCode.ComPort_IsOpen;
+            ReturnCode oRC = ReturnCode.ComPort_IsOpen;
             lock (m_oLock)
             {
                 if (m_oSerialPort != null)
                 {
-                    nResult = ReturnCode.ComPort_WasOpen;
+                    oRC = ReturnCode.ComPort_WasOpen;
                 }
                 else if (bStop || m_nBaudRateIndex >= m_anBaudRate.Length)
                 {
-                    nResult = ReturnCode.ComPort_CantOpen;
+                    oRC = ReturnCode.ComPort_CantOpen;
                 }
                 else
                 {
@@ -71,11 +71,11 @@ namespace ThyroServiceLibrary.Management
                         TelegramLog.WriteError(m_strPortName, "Can't open");
                         Helper.AddServerDebugLogEntry(oException, null);
                         Close();
-                        nResult = ReturnCode.ComPort_CantOpen;
+                        oRC = ReturnCode.ComPort_CantOpen;
                     }
                 }
             }
-            return nResult;
+            return oRC;
         }
 
         internal override void Close()

@@ -38,20 +38,20 @@ namespace ThyroServiceLibrary.Management
 		/// <returns></returns>
 		internal override ReturnCode Open()
 		{
-			ReturnCode nResult = ReturnCode.ComPort_IsOpen;
+			ReturnCode oRC = ReturnCode.ComPort_IsOpen;
 			lock (m_oLock)
 			{
 				if (m_oClientSocket != null)
 				{
-					nResult = ReturnCode.ComPort_WasOpen;
+					oRC = ReturnCode.ComPort_WasOpen;
 				}
 				else if (m_nRestoreCounter >= 0)
 				{
-					nResult = ReturnCode.ComPort_CantOpen;
+					oRC = ReturnCode.ComPort_CantOpen;
 				}
 				else if (bStop)
 				{
-					nResult = ReturnCode.ComPort_CantOpen;
+					oRC = ReturnCode.ComPort_CantOpen;
 				}
 				else
 				{
@@ -73,11 +73,11 @@ namespace ThyroServiceLibrary.Management
 						TelegramLog.WriteError(m_strPortName, "Can't open");
 						Helper.AddServerDebugLogEntry(oException, null);
 						Close();
-						nResult = ReturnCode.ComPort_CantOpen;
+						oRC = ReturnCode.ComPort_CantOpen;
 					}
 				}
 			}
-			return nResult;
+			return oRC;
 		}
 
 		/// <summary>
@@ -136,9 +136,9 @@ namespace ThyroServiceLibrary.Management
 			if (m_nRestoreCounter < MAX_RestoreCounter)
 			{
 				Close();
-				ReturnCode nResult = Open();
+				ReturnCode oRC = Open();
 				m_nRestoreCounter++;
-				if (nResult == ReturnCode.ComPort_IsOpen)
+				if (oRC == ReturnCode.ComPort_IsOpen)
 				{
 					return;
 				}
@@ -182,7 +182,7 @@ namespace ThyroServiceLibrary.Management
 			byte[] aucBytes;
 			byte ucByte;
 			byte[] aucByte = new byte[2];
-			ReturnCode nReturncode;
+			ReturnCode oRC;
 			try
 			{
 				int nCounter;
@@ -231,14 +231,14 @@ namespace ThyroServiceLibrary.Management
 
 					TelegramLog.WriteInput(m_strPortName);
 
-                    nReturncode = oTelegram.GetStatus();
-					if (nReturncode != ReturnCode.OK)
+                    oRC = oTelegram.GetStatus();
+					if (oRC != ReturnCode.OK)
 					{
                         TelegramLog.WriteError(m_strPortName, oTelegram.GetStatus() + "\n");
-						if ((nReturncode == ReturnCode.Datalogger) ||
-                            (nReturncode == ReturnCode.CommandStarted) ||
-							(nReturncode == ReturnCode.CommandRunning) ||
-							(nReturncode == ReturnCode.BOOTLOADER_IDNotSet))
+						if ((oRC == ReturnCode.Datalogger) ||
+                            (oRC == ReturnCode.CommandStarted) ||
+							(oRC == ReturnCode.CommandRunning) ||
+							(oRC == ReturnCode.BOOTLOADER_IDNotSet))
 						{
 							ClearErrorCounter();
 						}

@@ -389,7 +389,7 @@ namespace ThyroServiceLibrary.Management
 			{
 				return ReturnCode.OK;
 			}
-			info.m_unInfoOtherTyp = 2;
+			info.m_unInfoOtherTyp = (uint)InfoOtherTyp.UpdateFirmware;
 			info.m_unReturnCode = (uint)oRC_Update;
 			info.astrData = null;
 			info.aucData = new byte[1];

@@ -23,7 +23,7 @@ namespace ThyroServiceLibrary.Management
 
             if (null == oDataIn) return null;
 
-            oDataDest.m_unInfoOtherTyp = 1;
+            oDataDest.m_unInfoOtherTyp = (uint)InfoOtherTyp.AddFirmware;
             oDataDest.astrData = new string[10];
             oDataDest.aucData = null;
             oDataDest.astrData[0] = oDataIn.unFirmwareID.ToString("");

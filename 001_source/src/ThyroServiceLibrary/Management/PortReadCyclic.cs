@@ -929,14 +929,14 @@ namespace ThyroServiceLibrary.Management
             }
 
             DateTime time = new DateTime(1970, 1, 1, 0, 0, 0, 0);
-            uint ulNow;
+            uint unNow;
 
-            ulNow = (uint)(DateTime.UtcNow - time).TotalSeconds;
+            unNow = (uint)(DateTime.UtcNow - time).TotalSeconds;
 
             //the time must be within 5 seconds
-            if ((oParam.ulValue < (ulNow - 5)) || (oParam.ulValue > (ulNow + 5)))
+            if ((oParam.ulValue < (unNow - 5)) || (oParam.ulValue > (unNow + 5)))
             {
-                byte[] data = Helper.GetArrayFromInt(ulNow);
+                byte[] data = Helper.GetArrayFromInt(unNow);
                 Telegram oTelegram = new Telegram(FC.WRITE_PAR_VALUE_ONE,
                     oNewLink,
                     (UInt16)(byte)data.Length, data);
@@ -952,7 +952,7 @@ namespace ThyroServiceLibrary.Management
                     return false;
                 }
 
-                oParam.ValueChanged(ulNow, false);
+                oParam.ValueChanged(unNow, false);
             }
 
             return true;

@@ -20,7 +20,7 @@ namespace ThyroServiceLibrary.Management
 		private UpdateState m_oUpdateState;
 		private FileUpdate m_oFileUpdate;
 		private int[] m_anErrorCount = new int[7];
-		private ReturnCode m_strInformRC;
+		private ReturnCode m_oInformRC;
 		private byte m_ucInformPercent;
 
 		#region Update state
@@ -55,7 +55,7 @@ namespace ThyroServiceLibrary.Management
 		{	ReturnCode oRC;
 			byte[] aucData;
 			Telegram oTelegram;
-			UInt32 ulId = 0;
+			UInt32 unId = 0;
 
 			oTelegram = new Telegram(FC.BOOTLOADER_READ_ID);
 
@@ -80,9 +80,9 @@ namespace ThyroServiceLibrary.Management
 				return ReturnCode.DataLength;
 			}
 
-			for (int i = 0; i < 4; i++) ulId = (ulId << 8) + aucData[i];
+			for (int i = 0; i < 4; i++) unId = (unId << 8) + aucData[i];
 
-			oFirmware.SetId(ulId);
+			oFirmware.SetId(unId);
 
 			return ReturnCode.OK;
 		}
@@ -351,7 +351,7 @@ namespace ThyroServiceLibrary.Management
 
 			oIntelHex = new IntelHexMemory();
 			oRC = oIntelHex.LoadFile(oFileUpdate);
-			this.m_strInformRC = ReturnCode.OK;
+			this.m_oInformRC = ReturnCode.OK;
 			this.m_ucInformPercent = 0;
 
 			if (oRC == ReturnCode.OK)
@@ -554,8 +554,8 @@ namespace ThyroServiceLibrary.Management
 
 		private void UpdateInform(ReturnCode oInformRC, byte ucInformPercent)
 		{
-			if (this.m_strInformRC != oInformRC || this.m_ucInformPercent != ucInformPercent)
-			{	this.m_strInformRC = oInformRC;
+			if (this.m_oInformRC != oInformRC || this.m_ucInformPercent != ucInformPercent)
+			{	this.m_oInformRC = oInformRC;
 				this.m_ucInformPercent = ucInformPercent;
 				this.m_oInform.InformUpdateFirmware(this.m_strPortName, oInformRC, ucInformPercent, null);
 				if (m_oFileUpdate != null) m_oFileUpdate.SetUpdateState(oInformRC, ucInformPercent);
