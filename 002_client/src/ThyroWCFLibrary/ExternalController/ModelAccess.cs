@@ -424,7 +424,7 @@ namespace ThyroWCFLibrary.ExternalController
                     InfoParamValue oInfoParamValue = new InfoParamValue();
 
                     oInformation.m_strPortName = strLocation;
-                    oInformation.m_unInfoTyp = 32;
+                    oInformation.m_unInfoTyp = (uint)InformationTyp.ParamChanged;
                     oInformation.m_aucLink = oLink.GetArray();
                     oInfoParamValue.oDateTime = DateTime.Now;
                     oInfoParamValue.ulValue = ulValue;
@@ -498,7 +498,7 @@ namespace ThyroWCFLibrary.ExternalController
                             TypeCode oTypeCode = Type.GetTypeCode(oValue.GetType());
 
                             oInformation.m_strPortName = strLocation;
-                            oInformation.m_unInfoTyp = 12;
+                            oInformation.m_unInfoTyp = (uint)InformationTyp.AddParam;
                             oInformation.m_oObject = oInfoParam;
                             rc = ReturnCode.NotSame_ObjectType;
                             switch (oTypeCode)
@@ -673,7 +673,7 @@ namespace ThyroWCFLibrary.ExternalController
                         InfoParamValue oInfoParamValue = new InfoParamValue();
 
                         oInformation.m_strPortName = strLocation;
-                        oInformation.m_unInfoTyp = 32;
+                        oInformation.m_unInfoTyp = (uint)InformationTyp.ParamChanged;
                         oInfoParamValue.oDateTime = DateTime.Now;
                         oInfoParamValue.bChanged = true;
                         oInformation.m_oObject = oInfoParamValue;
@@ -946,7 +946,7 @@ namespace ThyroWCFLibrary.ExternalController
                     if (rc == ReturnCode.OK)
                     {
                         Information oInformation = new Information();
-                        oInformation.m_unInfoTyp = 241;
+                        oInformation.m_unInfoTyp = (uint)InformationTyp.SubDeviceClearChanged;
                         oInformation.m_strPortName = strLocation;
                         oInformation.m_aucLink = oLink.GetArray();
                         oInformation.m_oObject = null;
@@ -1322,7 +1322,7 @@ namespace ThyroWCFLibrary.ExternalController
               
 
                         Information oInformation = new Information();
-                        oInformation.m_unInfoTyp = 1;
+                        oInformation.m_unInfoTyp = (uint)InformationTyp.RemovePort;
 
                         oInformation.m_strPortName = strLocationT;
                         oInformation.m_oObject = null;
@@ -1401,7 +1401,7 @@ namespace ThyroWCFLibrary.ExternalController
                     {
                         SubscriberWCF oSubscriberWCF = new SubscriberWCF();
                         Information oInformation = new Information();
-                        oInformation.m_unInfoTyp = 1;
+                        oInformation.m_unInfoTyp = (uint)InformationTyp.RemovePort;
                         oInformation.m_strPortName = strLocationFile;
                         oInformation.m_oObject = null;
 

@@ -54,11 +54,11 @@ namespace ThyroWCFLibrary.FirmwareFile
 
             this.ClearAll();
 
-            this.m_unBootBlockLength = HelperClass.Helper.GetIntFromArray(aucData, 0);              // Size of this data structure
-            this.m_unBootBlockCRC    = HelperClass.Helper.GetIntFromArray(aucData, HelperClass.Helper.INT32_SIZE);    // This is the CRC-32 checksum over the subsequent data
+            this.m_unBootBlockLength = Helper.GetIntFromArray(aucData, 0);              // Size of this data structure
+            this.m_unBootBlockCRC    = Helper.GetIntFromArray(aucData, Helper.INT32_SIZE);    // This is the CRC-32 checksum over the subsequent data
 
             // Prüfsumme über Bootblock bilden und mit lBootBlockCRC vergleichen
-            oReturnCode = oCrc.CalcCRC(aucData, 2 * HelperClass.Helper.INT32_SIZE, (Int32)m_unBootBlockLength);
+            oReturnCode = oCrc.CalcCRC(aucData, 2 * Helper.INT32_SIZE, (Int32)m_unBootBlockLength);
 
             if (oReturnCode != ReturnCode.OK)
                 return oReturnCode;
@@ -66,24 +66,24 @@ namespace ThyroWCFLibrary.FirmwareFile
             if (oCrc.GetCRC() != m_unBootBlockCRC)
                 return ReturnCode.FirmwareCRCBootBlock;
 
-            this.m_unBootMode      = Helper.GetIntFromArray(aucData, 2 * HelperClass.Helper.INT32_SIZE);           // Boot configuration
-            this.m_unBootBlockDate = Helper.GetIntFromArray(aucData, 3 * HelperClass.Helper.INT32_SIZE);           // Date in bootblock format: YYYY-MM-DD
-            this.m_unBootBlockTime = Helper.GetIntFromArray(aucData, 4 * HelperClass.Helper.INT32_SIZE);           // Time in bootblock format: hh:mm:ss.mm
+            this.m_unBootMode      = Helper.GetIntFromArray(aucData, 2 * Helper.INT32_SIZE);           // Boot configuration
+            this.m_unBootBlockDate = Helper.GetIntFromArray(aucData, 3 * Helper.INT32_SIZE);           // Date in bootblock format: YYYY-MM-DD
+            this.m_unBootBlockTime = Helper.GetIntFromArray(aucData, 4 * Helper.INT32_SIZE);           // Time in bootblock format: hh:mm:ss.mm
 
-            this.m_oDateTime = new DateTime((aucData[(3 * HelperClass.Helper.INT32_SIZE)] << 8) +
-                                                 aucData[(3 * HelperClass.Helper.INT32_SIZE) + 1],
-                                                 aucData[(3 * HelperClass.Helper.INT32_SIZE) + 2],
-                                                 aucData[(3 * HelperClass.Helper.INT32_SIZE) + 3],
-                                                 aucData[(4 * HelperClass.Helper.INT32_SIZE)],
-                                                 aucData[(4 * HelperClass.Helper.INT32_SIZE) + 1],
-                                                 aucData[(4 * HelperClass.Helper.INT32_SIZE) + 2],
-                                                 aucData[(4 * HelperClass.Helper.INT32_SIZE) + 3] * 10
+            this.m_oDateTime = new DateTime((aucData[(3 * Helper.INT32_SIZE)] << 8) +
+                                                 aucData[(3 * Helper.INT32_SIZE) + 1],
+                                                 aucData[(3 * Helper.INT32_SIZE) + 2],
+                                                 aucData[(3 * Helper.INT32_SIZE) + 3],
+                                                 aucData[(4 * Helper.INT32_SIZE)],
+                                                 aucData[(4 * Helper.INT32_SIZE) + 1],
+                                                 aucData[(4 * Helper.INT32_SIZE) + 2],
+                                                 aucData[(4 * Helper.INT32_SIZE) + 3] * 10
                 );
             // Parameters on firmware fragments
             for (i = 0; i < FIRMWARE_MAX; i++)
             {
                 m_aoFirmwareBlock[i] = new FirmwareBlock();
-                oReturnCode = m_aoFirmwareBlock[i].SetData(aucData, (16 + (i * 4 * 4)) * (Int32)HelperClass.Helper.INT32_SIZE, ulAddressStart);
+                oReturnCode = m_aoFirmwareBlock[i].SetData(aucData, (16 + (i * 4 * 4)) * Helper.INT32_SIZE, ulAddressStart);
 
                 if (oReturnCode != ReturnCode.OK)
                     return oReturnCode;

@@ -168,7 +168,7 @@ namespace ThyroWCFLibrary
             internal UInt32 m_unFWID;
             internal UInt32 m_unFlashLength;
             internal UInt64 m_ulFlashSourceAdr;
-            internal UInt64 m_ulFlashDestimationAdr;
+            internal UInt64 m_ulFlashDestinationAdr;
             internal UInt32 m_unCRC;
             #endregion
             #region Konstruktoren
@@ -183,12 +183,12 @@ namespace ThyroWCFLibrary
                 m_unFWID = 0xFFFFFFFF;
                 m_unFlashLength = 0x00;
                 m_ulFlashSourceAdr = 0x00;
-                m_ulFlashDestimationAdr = 0x00;
+                m_ulFlashDestinationAdr = 0x00;
                 m_unCRC = 0x00;
             }
             internal ReturnCode SetData(Byte[] aucData, int nPos, UInt64 ulAddressStart)
             {
-                ReturnCode nReturn;
+                ReturnCode oRC;
                 CRC32_Firmware oCRC32 = new CRC32_Firmware();
                 
                 ClearAll();
@@ -200,13 +200,13 @@ namespace ThyroWCFLibrary
                 }
                 m_unFlashLength = Helper.GetIntFromArray(aucData, nPos + 4);
                 m_ulFlashSourceAdr = Helper.GetLongFromArray(aucData, nPos + 8);
-                m_ulFlashDestimationAdr = Helper.GetLongFromArray(aucData, nPos + 16);
+                m_ulFlashDestinationAdr = Helper.GetLongFromArray(aucData, nPos + 16);
                 m_unCRC = Helper.GetIntFromArray(aucData, nPos + 24);
                 
-                nReturn = oCRC32.CalcCRC(aucData, (int)(m_ulFlashSourceAdr - ulAddressStart), (int)m_unFlashLength);
-                if (nReturn != ReturnCode.OK)
+                oRC = oCRC32.CalcCRC(aucData, (int)(m_ulFlashSourceAdr - ulAddressStart), (int)m_unFlashLength);
+                if (oRC != ReturnCode.OK)
                 {
-                    return nReturn;
+                    return oRC;
                 }
                 if (oCRC32.GetCRC() != m_unCRC)
                 {

@@ -193,7 +193,7 @@ namespace ThyroWCFLibrary.HelperClass
                         else
                         {
                             EventLog eventLog = new EventLog { Source = strSource };
-                            eventLog.WriteEntry(strMessage, oEventLogEntryType, (int)0);
+                            eventLog.WriteEntry(strMessage, oEventLogEntryType, 0);
                         }
                     }
                     catch

@@ -169,7 +169,7 @@ namespace ThyroWCFLibrary.InternalAccess
         //--------------------------------------------------------------------------------------------
         internal override ReturnCode ChangeAddress(string strLocation, Link oLink, byte ucNewAddress)
         {
-            ReturnCode nRC = ReturnCode.OK;
+            ReturnCode oRC = ReturnCode.OK;
             m_nErrorCount = 0;
             do
             {
@@ -181,17 +181,17 @@ namespace ThyroWCFLibrary.InternalAccess
                 catch (System.Exception e)
                 {
                     Helper.ConsoleWriteLine("Exception Connection.ChangeAddress: " + e.Message);
-                    nRC = CheckException(e);
+                    oRC = CheckException(e);
                 }
-            } while (nRC == ReturnCode.OK);
+            } while (oRC == ReturnCode.OK);
 
-            return nRC;
+            return oRC;
         }
         //--------------------------------------------------------------------------------------------
         internal override ReturnReadParam ReadParam(string strLocation, Link oLink)
         {
             ReturnReadParam retValue = new ReturnReadParam();
-            ReturnCode nRC = ReturnCode.OK;
+            ReturnCode oRC = ReturnCode.OK;
             m_nErrorCount = 0;
             do
             {
@@ -203,17 +203,17 @@ namespace ThyroWCFLibrary.InternalAccess
                 catch (System.Exception e)
                 {
                     Helper.ConsoleWriteLine("Exception Connection.ReadParam: " + e.Message);
-                    nRC = CheckException(e);
+                    oRC = CheckException(e);
                 }
-            } while (nRC == ReturnCode.OK);
+            } while (oRC == ReturnCode.OK);
 
-            retValue.m_unRC = (uint)nRC;
+            retValue.m_unRC = (uint)oRC;
             return retValue;
         }
         //--------------------------------------------------------------------------------------------
         internal override ReturnCode WriteParam(string strLocation, Link oLink, ulong ulValue)
         {
-            ReturnCode nRC = ReturnCode.OK;
+            ReturnCode oRC = ReturnCode.OK;
             m_nErrorCount = 0;
             do
             {
@@ -225,16 +225,16 @@ namespace ThyroWCFLibrary.InternalAccess
                 catch (System.Exception e)
                 {
                     Helper.ConsoleWriteLine("Exception Connection.WriteParam: " + e.Message);
-                    nRC = CheckException(e);
+                    oRC = CheckException(e);
                 }
-            } while (nRC == ReturnCode.OK);
+            } while (oRC == ReturnCode.OK);
 
-            return nRC;
+            return oRC;
         }
         //--------------------------------------------------------------------------------------------
         internal override ReturnCode SendFunctionCode(string strLocation, Link oLink, FC oFC)
         {
-            ReturnCode nRC = ReturnCode.OK;
+            ReturnCode oRC = ReturnCode.OK;
             m_nErrorCount = 0;
             do
             {
@@ -246,16 +246,16 @@ namespace ThyroWCFLibrary.InternalAccess
                 catch (System.Exception e)
                 {
                     Helper.ConsoleWriteLine("Exception Connection.SendFunctionCode: " + e.Message);
-                    nRC = CheckException(e);
+                    oRC = CheckException(e);
                 }
-            } while (nRC == ReturnCode.OK);
+            } while (oRC == ReturnCode.OK);
 
-            return nRC;
+            return oRC;
         }
         //--------------------------------------------------------------------------------------------
         internal override ReturnCode SendOrder(string strLocation, byte[] aucData, OrderCode oOC)
         {
-            ReturnCode nRC = ReturnCode.OK;
+            ReturnCode oRC = ReturnCode.OK;
             m_nErrorCount = 0;
             do
             {
@@ -267,16 +267,16 @@ namespace ThyroWCFLibrary.InternalAccess
                 catch (System.Exception e)
                 {
                     Helper.ConsoleWriteLine("Exception Connection.DoOrder: " + e.Message);
-                    nRC = CheckException(e);
+                    oRC = CheckException(e);
                 }
-            } while (nRC == ReturnCode.OK);
+            } while (oRC == ReturnCode.OK);
 
-            return nRC;
+            return oRC;
         }
         //--------------------------------------------------------------------------------------------
         internal override DateTime GetServerDateTime()
         {
-            ReturnCode nRC = ReturnCode.OK;
+            ReturnCode oRC = ReturnCode.OK;
             m_nErrorCount = 0;
             do
             {
@@ -288,9 +288,9 @@ namespace ThyroWCFLibrary.InternalAccess
                 catch (System.Exception e)
                 {
                     Helper.ConsoleWriteLine("Exception Connection.GetServerDateTime: " + e.Message);
-                    nRC = CheckException(e);
+                    oRC = CheckException(e);
                 }
-            } while (nRC == ReturnCode.OK);
+            } while (oRC == ReturnCode.OK);
 
             return DateTime.Now;
         }

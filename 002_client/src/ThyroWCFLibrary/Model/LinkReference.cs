@@ -8,37 +8,37 @@ namespace ThyroWCFLibrary.Model
         private Device m_oDevice;
         private PropertyUnit m_oPropertyUnit = PropertyUnit.LINK_PUSH_P;
 
-        private List<LinkReferencePart> m_listLinkReferncePart_P;
-        private List<LinkReferencePart> m_listLinkReferncePart_P_AI;
-        private List<LinkReferencePart> m_listLinkReferncePart_P_AVSEL;
-        private List<LinkReferencePart> m_listLinkReferncePart_P_AVSEL_AI;
-        private List<LinkReferencePart> m_listLinkReferncePart_AV;
-        private List<LinkReferencePart> m_listLinkReferncePart_P_AV;
-        private List<LinkReferencePart> m_listLinkReferncePart_Info;
+        private List<LinkReferencePart> m_listLinkReferencePart_P;
+        private List<LinkReferencePart> m_listLinkReferencePart_P_AI;
+        private List<LinkReferencePart> m_listLinkReferencePart_P_AVSEL;
+        private List<LinkReferencePart> m_listLinkReferencePart_P_AVSEL_AI;
+        private List<LinkReferencePart> m_listLinkReferencePart_AV;
+        private List<LinkReferencePart> m_listLinkReferencePart_P_AV;
+        private List<LinkReferencePart> m_listLinkReferencePart_Info;
 
         public LinkReference(Device oDevice)
         {
             m_oDevice = oDevice;
             m_oPropertyUnit = PropertyUnit.LINK_PUSH_P;
-            m_listLinkReferncePart_P = GetStringLinkSD();
+            m_listLinkReferencePart_P = GetStringLinkSD();
 
             m_oPropertyUnit = PropertyUnit.LINK_PUSH_P_AI;
-            m_listLinkReferncePart_P_AI = GetStringLinkSD();
+            m_listLinkReferencePart_P_AI = GetStringLinkSD();
 
             m_oPropertyUnit = PropertyUnit.LINK_PUSH_P_AVSEL;
-            m_listLinkReferncePart_P_AVSEL = GetStringLinkSD();
+            m_listLinkReferencePart_P_AVSEL = GetStringLinkSD();
 
             m_oPropertyUnit = PropertyUnit.LINK_PUSH_P_AVSEL_AI;
-            m_listLinkReferncePart_P_AVSEL_AI = GetStringLinkSD();
+            m_listLinkReferencePart_P_AVSEL_AI = GetStringLinkSD();
 
             m_oPropertyUnit = PropertyUnit.LINK_PULL_AV;
-            m_listLinkReferncePart_AV = GetStringLinkSD();
+            m_listLinkReferencePart_AV = GetStringLinkSD();
 
             m_oPropertyUnit = PropertyUnit.LINK_PULL_P_AV;
-            m_listLinkReferncePart_P_AV = GetStringLinkSD();
+            m_listLinkReferencePart_P_AV = GetStringLinkSD();
 
             m_oPropertyUnit = PropertyUnit.LINK_INFO;
-            m_listLinkReferncePart_Info = GetStringLinkSD();
+            m_listLinkReferencePart_Info = GetStringLinkSD();
         }
 
         public List<LinkReferencePart> GetLinkReference(PropertyUnit oPropertyUnit)
@@ -46,21 +46,21 @@ namespace ThyroWCFLibrary.Model
             switch (oPropertyUnit)
             {
                 case PropertyUnit.LINK_PUSH_P:
-                     return m_listLinkReferncePart_P;
+                     return m_listLinkReferencePart_P;
                 case PropertyUnit.LINK_PUSH_P_AI:
-                     return m_listLinkReferncePart_P_AI;
+                     return m_listLinkReferencePart_P_AI;
                 case PropertyUnit.LINK_PUSH_P_AVSEL:
-                     return m_listLinkReferncePart_P_AVSEL;
+                     return m_listLinkReferencePart_P_AVSEL;
                 case PropertyUnit.LINK_PUSH_P_AVSEL_AI:
-                     return m_listLinkReferncePart_P_AVSEL_AI;
+                     return m_listLinkReferencePart_P_AVSEL_AI;
                 case PropertyUnit.LINK_PULL_P:
-                     return m_listLinkReferncePart_P;
+                     return m_listLinkReferencePart_P;
                 case PropertyUnit.LINK_PULL_AV:
-                     return m_listLinkReferncePart_AV;
+                     return m_listLinkReferencePart_AV;
                 case PropertyUnit.LINK_PULL_P_AV:
-                     return m_listLinkReferncePart_P_AV;
+                     return m_listLinkReferencePart_P_AV;
                 case PropertyUnit.LINK_INFO:
-                     return m_listLinkReferncePart_Info;
+                     return m_listLinkReferencePart_Info;
                 default:
                      return null;
             }

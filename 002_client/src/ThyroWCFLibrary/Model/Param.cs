@@ -647,7 +647,7 @@ namespace ThyroWCFLibrary.Model
 
             UpdateFlags();
         }
-        public Param(InfoParam oInfo, Link oParantLink)
+        public Param(InfoParam oInfo, Link oParentLink)
         {
             m_strSymbol = oInfo.strSymbol;
             m_oProperty = new Property(oInfo.ulProperty);
@@ -657,7 +657,7 @@ namespace ThyroWCFLibrary.Model
             m_ulValue = CheckSigned(oInfo.ulValue);
             m_oParentPA = null;
             m_bChanged = false;
-            m_oLink = new Link(oParantLink);
+            m_oLink = new Link(oParentLink);
             m_oLink.uc5ParamID = oInfo.ucParamID;
 
             UpdateFlags();
@@ -845,9 +845,9 @@ namespace ThyroWCFLibrary.Model
         /// </summary>
         /// <param name="oValue"></param>
         /// <returns></returns>
-        public object GetValueFromValue(UInt64 oValue)
+        public object GetValueFromValue(UInt64 ulValue)
         {
-            return GetObject(oValue);
+            return GetObject(ulValue);
         }
         /// <summary>
         /// minimalen des Parameters konvertiert zurliefern
