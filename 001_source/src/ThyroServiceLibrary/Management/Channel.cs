@@ -153,8 +153,7 @@ namespace ThyroServiceLibrary.Management
                 Server.s_ucNextTelegramm = 0;
             }
             Telegram oReceive = null;
-            Monitor.Enter(m_oLock);
-            try
+            lock (m_oLock)
             {
                 if (Server.bSuspend)
                 {
@@ -177,10 +176,6 @@ namespace ThyroServiceLibrary.Management
                 {
                     oReceive = SendTelegramNow(oTelegram);
                 }
-            }
-            finally
-            {
-                Monitor.Exit(m_oLock);
             }
             return oReceive;
         }

@@ -72,7 +72,7 @@ namespace ThyroServiceLibrary.Management
                 return;
             }
 
-            if (oTelegram.GetStatus() != 0)
+            if (oTelegram.GetStatus() != ReturnCode.OK)
             {
                 //ignore this error for those devices which does not support 
                 //all revisions of profile 0.88
@@ -118,7 +118,7 @@ namespace ThyroServiceLibrary.Management
                         break;
                     }
 
-                    if (oTelegram.GetStatus() != 0)
+                    if (oTelegram.GetStatus() != ReturnCode.OK)
                     {
                         break;
                     }
@@ -538,10 +538,9 @@ namespace ThyroServiceLibrary.Management
 
         private void GenerateDataLoggerLinkList(SubDevice oSD)
         {
-            Link oLink = new Link
-                (new Link {uc1GroupSubDeviceID = oSD.oLink.uc1GroupSubDeviceID,
+            Link oLink = new Link {uc1GroupSubDeviceID = oSD.oLink.uc1GroupSubDeviceID,
                     uc2SubDeviceInstance = oSD.oLink.uc2SubDeviceInstance
-                });
+                };
             oLink.uc3GroupParamAssemblyID = 0xC0;
             oLink.uc4ParamAssemblyInstance = 0;
             if (oSD.oDataLogger == null)
@@ -610,7 +609,7 @@ namespace ThyroServiceLibrary.Management
                         oLinkLogCount.uc5ParamID = 0;
 
                         if (((oSD.oSubDeviceChangeState & ChangeState.DataLogger) != 0)
-                            || (oSD.oDataLogger.ulMaxEntryNo == 0xFFFFFFFFFFFFFFFF))
+                            || (oSD.oDataLogger.ulMaxEntryNo == UInt64.MaxValue))
                         {
                             if (!ReadDataLoggerCounter(oLinkLogCount))
                             {
@@ -660,7 +659,7 @@ namespace ThyroServiceLibrary.Management
                 return false;
             }
 
-            if (oTelegram.GetStatus() != 0)
+            if (oTelegram.GetStatus() != ReturnCode.OK)
             {
                 return false;
             }
@@ -815,7 +814,7 @@ namespace ThyroServiceLibrary.Management
                 return false;
             }
 
-            if (oTelegram.GetStatus() != 0)
+            if (oTelegram.GetStatus() != ReturnCode.OK)
             {
                 return false;
             }
@@ -839,7 +838,7 @@ namespace ThyroServiceLibrary.Management
             //assign actual values too
             //an assembly can have one param only. this means there is no metaset with pos values.
             //so we take the value a assign it to the right segment!
-            foreach (int ucPos in oAVT.listPos)
+            foreach (int nPos in oAVT.listPos)
             {
                 ulong ulIntValue = Helper.GetIntFromArray(data, 0);
 
@@ -862,7 +861,7 @@ namespace ThyroServiceLibrary.Management
                 return false;
             }
 
-            if (oTelegram.GetStatus() != 0)
+            if (oTelegram.GetStatus() != ReturnCode.OK)
             {
                 return false;
             }
@@ -900,9 +899,9 @@ namespace ThyroServiceLibrary.Management
 
             //assign actual values too
             int count = 0;
-            foreach (int ucPos in oAVT.listPos)
+            foreach (int nPos in oAVT.listPos)
             {
-                ulValue = Helper.GetIntFromArray(data, pos + 1 + 5 * ucPos);
+                ulValue = Helper.GetIntFromArray(data, pos + 1 + 5 * nPos);
                 aulValues[oAVT.nDataSetPos + count] = ulValue;
                 count++;
             }
@@ -939,7 +938,7 @@ namespace ThyroServiceLibrary.Management
                 byte[] data = Helper.GetArrayFromInt(unNow);
                 Telegram oTelegram = new Telegram(FC.WRITE_PAR_VALUE_ONE,
                     oNewLink,
-                    (UInt16)(byte)data.Length, data);
+                    (UInt16)data.Length, data);
 
                 oTelegram = SendTelegram(oTelegram);
                 if (oTelegram == null)
@@ -947,7 +946,7 @@ namespace ThyroServiceLibrary.Management
                     return false;
                 }
 
-                if (oTelegram.GetStatus() != 0)
+                if (oTelegram.GetStatus() != ReturnCode.OK)
                 {
                     return false;
                 }

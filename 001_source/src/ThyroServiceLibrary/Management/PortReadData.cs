@@ -15,9 +15,9 @@ namespace ThyroServiceLibrary.Management
 		// Clearing of change flags
 		internal void ClearChangeState(Link oLink, ChangeState oChangeState)
 		{
-			if ((int)oChangeState != 0)
+			if (oChangeState != ChangeState.None)
 			{
-				Telegram oTelegram = new Telegram(FC.DELETE_CHANGE_STATE, oLink, 1, new Byte[2] { (byte)oChangeState, (byte)0 });
+				Telegram oTelegram = new Telegram(FC.DELETE_CHANGE_STATE, oLink, 1, new Byte[2] { (byte)oChangeState, 0 });
 				oTelegram = SendTelegram(oTelegram);
 			}
 		}
@@ -56,7 +56,7 @@ namespace ThyroServiceLibrary.Management
 
 			oDevice = new Device(oInfoDevice, base.m_strPortName);
 
-			if (Array.IndexOf(oInfoDevice.aucFC, (byte)0x40) >= 0)
+			if (Array.IndexOf(oInfoDevice.aucFC, (byte)FC.BOOTLOADER_READ_STATE) >= 0)
 			{
 				Firmware oFirmware = ReadFirmware();
 				if (oFirmware == null)
@@ -358,7 +358,6 @@ namespace ThyroServiceLibrary.Management
 			byte[] aucData;
 			int t1, uc1NoOfValues;
 			ulong tn;
-			object oLockData = m_oLockData;
 			Link oLink = new Link(oPA.oLink);
 
 			Telegram oTelegram = new Telegram(FC.READ_PAR_VALUE_ALL, oLink);
@@ -392,7 +391,7 @@ namespace ThyroServiceLibrary.Management
 				return false;
 			}
 
-			lock (oLockData)
+			lock (m_oLockData)
 			{
 				for (int i = 0; i < uc1NoOfValues; i++)
 				{
@@ -430,10 +429,9 @@ namespace ThyroServiceLibrary.Management
 			int t1, uc1NoOfValues;
 			ulong tn;
 			ParamSetEntry oParamSetEntry;
-			object oLockData = m_oLockData;
 			Link oLink = new Link();
-			ulong[] ausValues;
-			ReturnCode returnCode;
+			ulong[] aulValues;
+			ReturnCode oRC;
 			int nLoop = 0;
 
 			do
@@ -445,10 +443,10 @@ namespace ThyroServiceLibrary.Management
 				{
 					return false;
 				}
-				returnCode = oTelegram.GetStatus();
-				if (returnCode != ReturnCode.OK)
+				oRC = oTelegram.GetStatus();
+				if (oRC != ReturnCode.OK)
 				{
-					if (returnCode == ReturnCode.Datalogger)
+					if (oRC == ReturnCode.Datalogger)
 					{
 						oSD.oDataLogger.ulNextEntryNo++;
 						return true;
@@ -490,7 +488,7 @@ namespace ThyroServiceLibrary.Management
 				return false;
 			}
 
-			ausValues = new ulong[uc1NoOfValues];
+			aulValues = new ulong[uc1NoOfValues];
 			int nCount = 0;
 			foreach (Link l in oSD.oDataLogger.listLink)
 			{
@@ -500,34 +498,25 @@ namespace ThyroServiceLibrary.Management
 				}
 
 				tn = Helper.GetIntFromArray(aucData, t1);
-				ausValues[nCount] = tn;
+				aulValues[nCount] = tn;
 				t1 += 4;
 				nCount++;
 				oLink.uc1GroupSubDeviceID = l.uc1GroupSubDeviceID;
 				oLink.uc2SubDeviceInstance = l.uc2SubDeviceInstance;
 			}
-			if (ausValues[0] != oSD.oDataLogger.ulNextEntryNo)
+			if (aulValues[0] != oSD.oDataLogger.ulNextEntryNo)
 			{
 				TelegramLog.WriteError(m_strPortName, ReturnCode.Datalogger.ToString() + " ID\n");
 				return false;
 			}
 			oSD.oDataLogger.ulNextEntryNo++;
 
-			oParamSetEntry = new ParamSetEntry(DateTime.Now, ausValues);
+			oParamSetEntry = new ParamSetEntry(DateTime.Now, aulValues);
 
-			bool bLockTaken = false;
-			try
+			lock (m_oLockData)
 			{
-				System.Threading.Monitor.Enter(oLockData, ref bLockTaken);
 				oSD.AddDataLoggerEntry(oParamSetEntry);
 				m_oInform.InformAddDataloggerEntry(m_strPortName, oLink, oParamSetEntry, null);
-			}
-			finally
-			{
-				if (bLockTaken)
-				{
-					System.Threading.Monitor.Exit(oLockData);
-				}
 			}
 
 			return true;

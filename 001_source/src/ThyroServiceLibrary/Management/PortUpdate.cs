@@ -185,7 +185,7 @@ namespace ThyroServiceLibrary.Management
 
 		private ReturnCode EraseFlash()
 		{	ReturnCode oRC;
-			UInt16 iTimer;
+			UInt16 usTimer;
 			byte[] aucData;
 			Telegram oTelegram;
 
@@ -207,10 +207,10 @@ namespace ThyroServiceLibrary.Management
 				return ReturnCode.DataLength;
 			}
 
-			iTimer = Helper.GetShortFromArray(aucData, 0);
+			usTimer = Helper.GetShortFromArray(aucData, 0);
 
-			for (int i = 0; i < iTimer; i += 100)
-			{	UpdateInform(ReturnCode.FirmwareUpdateIsEraseFlash, (byte)(5.0 * i / iTimer));
+			for (int i = 0; i < usTimer; i += 100)
+			{	UpdateInform(ReturnCode.FirmwareUpdateIsEraseFlash, (byte)(5.0 * i / usTimer));
 				System.Threading.Thread.Sleep(100);
 				if (this.CheckEraseDone())
 				{	System.Threading.Thread.Sleep(10);

@@ -15,7 +15,7 @@ namespace ThyroServiceLibrary.Management.Model
     {
         /// @brief Liste der Links auf Parameter, Parameterblöcke oder Aufruffunktionen, die Informationen liefern.
         /// Zugriff auf diese Liste erfolgt durch Get-Property @ref listLink.\n
-        private List<ThyroServiceLibrary.Data.Link> m_listLink;
+        private List<Link> m_listLink;
 
         /// @brief Liste der Aktualwerte der Monitorparameter bzw. Parameterblöcke als ParamSetEntry.
         /// Zugriff auf diese Liste erfolgt durch Get-Property @ref listParamSetEntry.\n
@@ -23,7 +23,7 @@ namespace ThyroServiceLibrary.Management.Model
 
         /// @brief Liste der benötigten Telegramme als struct ActualValuesTelegram.
         /// Zugriff auf diese Liste erfolgt durch Get-Property @ref listTelegram.\n
-        private List<ThyroServiceLibrary.Management.Model.ActualValuesTelegram> m_listTelegram;
+        private List<ActualValuesTelegram> m_listTelegram;
 
         /// @brief Get-Property für @ref m_listLink. Liefert die Liste der Links.
         /// Aus Sicherheitsgründen wird eine Kopie der Liste zurückgegeben.
@@ -49,17 +49,12 @@ namespace ThyroServiceLibrary.Management.Model
             get
             {
                 List<ParamSetEntry> listParamSetEntry = new List<ParamSetEntry>();
-                Monitor.Enter(m_listParamSetEntry);
-                try
+                lock (m_listParamSetEntry)
                 {
                     foreach (ParamSetEntry oParamSetEntry in m_listParamSetEntry)
                     {
                         listParamSetEntry.Add(oParamSetEntry);
                     }
-                }
-                finally
-                {
-                    Monitor.Exit(m_listParamSetEntry);
                 }
                 return listParamSetEntry;
             }
@@ -68,22 +63,17 @@ namespace ThyroServiceLibrary.Management.Model
         /// @brief Get Property für @ref m_listTelegram. Liefert die Liste der benötigten Telegramme.
         /// Aus Sicherheitsgründen wird eine Kopie der Liste zurückgegeben.
         /// @return Kopie der Liste der benötigten Telegramme.
-        public List<ThyroServiceLibrary.Management.Model.ActualValuesTelegram> listTelegram
+        public List<ActualValuesTelegram> listTelegram
         {
             get
             {
-                List<ThyroServiceLibrary.Management.Model.ActualValuesTelegram> listTelegram = new List<ThyroServiceLibrary.Management.Model.ActualValuesTelegram>();
-                Monitor.Enter(m_listParamSetEntry);
-                try
+                List<ActualValuesTelegram> listTelegram = new List<ActualValuesTelegram>();
+                lock (m_listParamSetEntry)
                 {
-                    foreach (ThyroServiceLibrary.Management.Model.ActualValuesTelegram oTelegram in m_listTelegram)
+                    foreach (ActualValuesTelegram oTelegram in m_listTelegram)
                     {
                         listTelegram.Add(oTelegram);
                     }
-                }
-                finally
-                {
-                    Monitor.Exit(m_listParamSetEntry);
                 }
                 return listTelegram;
             }
@@ -92,7 +82,7 @@ namespace ThyroServiceLibrary.Management.Model
         /// @brief Konstruktor.
         /// @param listLinkNew Liste der Links.
         /// @param listTelegramNew Liste der benötigten Telegramme.
-        public ActualValues(List<Link> listLinkNew, List<ThyroServiceLibrary.Management.Model.ActualValuesTelegram> listTelegramNew)
+        public ActualValues(List<Link> listLinkNew, List<ActualValuesTelegram> listTelegramNew)
         {
             m_listLink = new List<Link>();
             if (listLinkNew != null)
@@ -102,10 +92,10 @@ namespace ThyroServiceLibrary.Management.Model
                     m_listLink.Add(new Link(oLink));
                 }
             }
-            m_listTelegram = new List<ThyroServiceLibrary.Management.Model.ActualValuesTelegram>();
+            m_listTelegram = new List<ActualValuesTelegram>();
             if (listTelegramNew != null)
             {
-                foreach (ThyroServiceLibrary.Management.Model.ActualValuesTelegram oTelegram in listTelegramNew)
+                foreach (ActualValuesTelegram oTelegram in listTelegramNew)
                 {
                     m_listTelegram.Add(oTelegram);
                 }
@@ -117,8 +107,7 @@ namespace ThyroServiceLibrary.Management.Model
         /// @param oNewEntry Der neue Aktualwert.
         internal void AddEntry(ParamSetEntry oNewEntry)
         {
-            Monitor.Enter(m_listParamSetEntry);
-            try
+            lock (m_listParamSetEntry)
             {
                 m_listParamSetEntry.Add(oNewEntry);
                 if (m_listParamSetEntry.Count > 1000)
@@ -131,10 +120,6 @@ namespace ThyroServiceLibrary.Management.Model
                     m_listParamSetEntry.RemoveAt(0);
                     oOldest = m_listParamSetEntry.First();
                 }
-            }
-            finally
-            {
-                Monitor.Exit(m_listParamSetEntry);
             }
         }
     }
