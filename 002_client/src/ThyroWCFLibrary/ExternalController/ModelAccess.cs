@@ -116,7 +116,7 @@ namespace ThyroWCFLibrary.ExternalController
 
         public string GetServerConfigPath()
         {
-            return Path.Combine(Path.GetDirectoryName(Assembly.GetAssembly(new ModelAccess(false).GetType()).Location), "ThyroWCFLibrary.dll.config");
+            return Path.Combine(Path.GetDirectoryName(Assembly.GetAssembly(typeof(ModelAccess)).Location), "ThyroWCFLibrary.dll.config");
         }
 
         public ReturnCode ConnectServer(string strAdress = "localhost", ushort usPort = 8550, string strUser = null, string strPassword = null, string strDomain = null)

@@ -578,7 +578,7 @@ namespace ThyroWCFLibrary.HelperClass
 
         private static ReturnCode CheckTransmitToP(Param oSource, Param oDestination)
         {
-            ModelAccess m_ModelAccess = new ModelAccess(false);
+            ModelAccess oModelAccess = new ModelAccess(false);
 
             if (oSource.oLink.uc1GroupSubDeviceID != oDestination.oLink.uc1GroupSubDeviceID
                 || oSource.oLink.uc3GroupParamAssemblyID != oDestination.oLink.uc3GroupParamAssemblyID
@@ -619,12 +619,12 @@ namespace ThyroWCFLibrary.HelperClass
                         {
                             if ((AllData.m_oAccessRights.bWriteAll || oDestination.oProperty.bCanWrite) && oDestination.oProperty.bNotFromDevice == s_bCal)
                             {
-                                ReturnCode oReturnCode = m_ModelAccess.WriteParamLong(strLocation, oDestination.oLink, s_bDefaultValues ? oSource.ulDefault : oSource.ulValue);
+                                ReturnCode oReturnCode = oModelAccess.WriteParamLong(strLocation, oDestination.oLink, s_bDefaultValues ? oSource.ulDefault : oSource.ulValue);
                                 switch (oReturnCode)
                                 {
                                     case ReturnCode.OK:
                                     case ReturnCode.ParameterNotChanged:
-                                        if (!m_ModelAccess.IsConnected())
+                                        if (!oModelAccess.IsConnected())
                                         {
                                             return ReturnCode.DisconnectFromServer;
                                         }
@@ -640,12 +640,12 @@ namespace ThyroWCFLibrary.HelperClass
                     {
                         if (oSource != null)
                         {
-                            ReturnCode oReturnCode = m_ModelAccess.WriteParamLong(strLocation, oDestination.oLink, s_bDefaultValues ? oSource.ulDefault : oSource.ulValue);
+                            ReturnCode oReturnCode = oModelAccess.WriteParamLong(strLocation, oDestination.oLink, s_bDefaultValues ? oSource.ulDefault : oSource.ulValue);
                             switch (oReturnCode)
                             {
                                 case ReturnCode.OK:
                                 case ReturnCode.ParameterNotChanged:
-                                    if (!m_ModelAccess.IsConnected())
+                                    if (!oModelAccess.IsConnected())
                                     {
                                         return ReturnCode.DisconnectFromServer;
                                     }

@@ -44,7 +44,7 @@ namespace ThyroWCFLibrary.InternalAccess
             }
 
             m_oThyroServiceCallback = null;
-            m_strPathConfig = Path.Combine(Path.GetDirectoryName(Assembly.GetAssembly(new ModelAccess(false).GetType()).Location), "ThyroWCFLibrary.dll.config");
+            m_strPathConfig = Path.Combine(Path.GetDirectoryName(Assembly.GetAssembly(typeof(ModelAccess)).Location), "ThyroWCFLibrary.dll.config");
         }
         //--------------------------------------------------------------------------------------------
         ~ConnectionChannel()

@@ -84,8 +84,8 @@ namespace ThyroWCFLibrary.InternalAccess
                     if (bRun)
                     {
                         System.DateTime oDateTimeNow = System.DateTime.Now;
-                        double nTimeSpan = (oDateTimeNow - AllData.oDateTimeLastInfo).TotalMilliseconds;
-                        if (nTimeSpan > 5000)
+                        double dTimeSpan = (oDateTimeNow - AllData.oDateTimeLastInfo).TotalMilliseconds;
+                        if (dTimeSpan > 5000)
                         {
                             InformDisconnectFromServer();
                         }

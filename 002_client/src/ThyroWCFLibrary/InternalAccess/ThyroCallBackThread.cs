@@ -10,9 +10,9 @@ namespace ThyroWCFLibrary.InternalAccess
 	//-----------------------------------------------------------
 	[System.ServiceModel.CallbackBehavior(UseSynchronizationContext = false)]
 	internal class ThyroCallBackThread : IThyroServiceCallback
+    {
 	#region Member
 
-    {
         internal IThyroServiceCallback m_oThyroServiceCallback = null;
         private Model.SubscriberWCF m_oSubscriberWCF = null;
         private Queue m_oInformationQueue = new Queue();

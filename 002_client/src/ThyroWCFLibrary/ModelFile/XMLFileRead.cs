@@ -27,7 +27,7 @@ namespace ThyroWCFLibrary.ModelFile
         internal ReturnCode ReadDeviceFromXML(String strLocation, String strTempLocation = null)
         {
             XAttribute oAttributeVersion;
-            ReturnCode nReturnCodeSubDevice;
+            ReturnCode oReturnCodeSubDevice;
             Information oInformation;
             System.IO.FileStream oFileStream = null;
 
@@ -96,8 +96,8 @@ namespace ThyroWCFLibrary.ModelFile
                 foreach (XElement oXEl in oXElementList)
                 {
                     m_oXElementSD = oXEl;
-                    nReturnCodeSubDevice = ReadSubDeviceFromXML(strTarget);
-                    if (nReturnCodeSubDevice != ReturnCode.OK)
+                    oReturnCodeSubDevice = ReadSubDeviceFromXML(strTarget);
+                    if (oReturnCodeSubDevice != ReturnCode.OK)
                     {
                         throw new System.Exception("ReadDeviceFromXML error!");
                     }
@@ -143,7 +143,7 @@ namespace ThyroWCFLibrary.ModelFile
         internal ReturnCode ReadSubDeviceFromXML(String strLocation)
         {
             XAttribute oX;
-            ReturnCode nReturnCode;
+            ReturnCode oReturnCode;
             Information oInformation;
 
             try
@@ -197,41 +197,41 @@ namespace ThyroWCFLibrary.ModelFile
                 oInformation.m_oObject = oInfoSubDevice;
                 m_oSubscriberWCF.NewInformation(oInformation);
 
-                nReturnCode = ReturnCode.OK;
+                oReturnCode = ReturnCode.OK;
 
                 // add Params
-                nReturnCode = AddParamToSubDevice(strLocation, oLinkSubDevice);
-                if (nReturnCode != ReturnCode.OK)
+                oReturnCode = AddParamToSubDevice(strLocation, oLinkSubDevice);
+                if (oReturnCode != ReturnCode.OK)
                 {
-                    return nReturnCode;
+                    return oReturnCode;
                 }
 
                 // add Datalogger
-                nReturnCode = AddDataloggerToSubDevice(strLocation, oLinkSubDevice);
-                if (nReturnCode != ReturnCode.OK)
+                oReturnCode = AddDataloggerToSubDevice(strLocation, oLinkSubDevice);
+                if (oReturnCode != ReturnCode.OK)
                 {
-                    return nReturnCode;
+                    return oReturnCode;
                 }
 
                 // add ActualValues
-                nReturnCode = AddActualvaluesToSubDevice(strLocation, oLinkSubDevice);
-                if (nReturnCode != ReturnCode.OK)
+                oReturnCode = AddActualvaluesToSubDevice(strLocation, oLinkSubDevice);
+                if (oReturnCode != ReturnCode.OK)
                 {
-                    return nReturnCode;
+                    return oReturnCode;
                 }
 
                 // add ChangeHistory
-                nReturnCode = AddChangeHistoryToSubDevice(strLocation, oLinkSubDevice);
-                if (nReturnCode != ReturnCode.OK)
+                oReturnCode = AddChangeHistoryToSubDevice(strLocation, oLinkSubDevice);
+                if (oReturnCode != ReturnCode.OK)
                 {
-                    return nReturnCode;
+                    return oReturnCode;
                 }
 
                 // add Diagram
-                nReturnCode = AddDiagramToSubDevice(strLocation, oLinkSubDevice);
-                if (nReturnCode != ReturnCode.OK)
+                oReturnCode = AddDiagramToSubDevice(strLocation, oLinkSubDevice);
+                if (oReturnCode != ReturnCode.OK)
                 {
-                    return nReturnCode;
+                    return oReturnCode;
                 }
             }
             catch (System.Exception e)

@@ -26,7 +26,7 @@ namespace ThyroWCFLibrary.ModelFile
         //------------------------------------------------------------------
         internal ReturnCode WriteSubDeviceToXML(String strLocation)
         {
-            ReturnCode nReturnCode;
+            ReturnCode oReturnCode;
 
             Location oLocation = AllData.m_oLocationList.GetLocation(strLocation);
             if (oLocation == null)
@@ -38,10 +38,10 @@ namespace ThyroWCFLibrary.ModelFile
                 return ReturnCode.UNKNOWN;
             }
 
-            nReturnCode = DeviceToXML(strLocation, new Link(), "", true);
-            if (nReturnCode != ReturnCode.OK)
+            oReturnCode = DeviceToXML(strLocation, new Link(), "", true);
+            if (oReturnCode != ReturnCode.OK)
             {
-                return nReturnCode;
+                return oReturnCode;
             }
 
             oLocation.m_oFileStream.Seek(0, System.IO.SeekOrigin.Begin);
@@ -72,10 +72,10 @@ namespace ThyroWCFLibrary.ModelFile
         //------------------------------------------------------------------
         internal ReturnCode WriteSubDeviceToXML(String strLocation, Link oLink, String strFilePath, String strLang, Boolean bAll)
         {
-            ReturnCode nReturnCode = DeviceToXML(strLocation, oLink, strLang, bAll);
-            if (nReturnCode != ReturnCode.OK)
+            ReturnCode oReturnCode = DeviceToXML(strLocation, oLink, strLang, bAll);
+            if (oReturnCode != ReturnCode.OK)
             {
-                return nReturnCode;
+                return oReturnCode;
             }
 
             m_oXDocument.Save(strFilePath);
@@ -92,7 +92,7 @@ namespace ThyroWCFLibrary.ModelFile
             List<SubDevice> listSubDevice;
             List<GroupSubDevice> listGroupSubDevice;
 
-            ReturnCode nReturnCode = ReturnCode.OK;
+            ReturnCode oReturnCode = ReturnCode.OK;
             ReadXMLDefault("ThyroWCFLibrary.Resources.Files.Default.xml", strLang);
             if (m_oXElement == null)
             {
@@ -119,10 +119,10 @@ namespace ThyroWCFLibrary.ModelFile
                     listSubDevice = oGroupSubDevice.listSubDevice;
                     foreach (SubDevice oSubDevice in listSubDevice)
                     {
-                        nReturnCode = AddSubDeviceToXML(strLocation, new Link(oSubDevice.oLink), bAll);
-                        if (nReturnCode != ReturnCode.OK)
+                        oReturnCode = AddSubDeviceToXML(strLocation, new Link(oSubDevice.oLink), bAll);
+                        if (oReturnCode != ReturnCode.OK)
                         {
-                            return nReturnCode;
+                            return oReturnCode;
                         }
                     }
                 }
@@ -137,19 +137,19 @@ namespace ThyroWCFLibrary.ModelFile
                 listSubDevice = oGroupSubDevice.listSubDevice;
                 foreach (SubDevice oSubDevice in listSubDevice)
                 {
-                    nReturnCode = AddSubDeviceToXML(strLocation, new Link(oSubDevice.oLink), bAll);
-                    if (nReturnCode != ReturnCode.OK)
+                    oReturnCode = AddSubDeviceToXML(strLocation, new Link(oSubDevice.oLink), bAll);
+                    if (oReturnCode != ReturnCode.OK)
                     {
-                        return nReturnCode;
+                        return oReturnCode;
                     }
                 }
             }
             else
             {
-                nReturnCode = AddSubDeviceToXML(strLocation, new Link(oLink), bAll);
+                oReturnCode = AddSubDeviceToXML(strLocation, new Link(oLink), bAll);
             }
 
-            return nReturnCode;
+            return oReturnCode;
         }
 
 
@@ -160,7 +160,7 @@ namespace ThyroWCFLibrary.ModelFile
             SubDevice oSubDevice;
             Param oParam;
             Link oLink2;
-            ReturnCode nReturnCode;
+            ReturnCode oReturnCode;
             Boolean bErrorParam = false;
 
             //--------------------
@@ -196,58 +196,58 @@ namespace ThyroWCFLibrary.ModelFile
             m_oXElementSD.SetAttributeValue("SDIN", oSubDevice.strInstanceName);
 
             //--------------------
-            nReturnCode = AddParamToXML(oSubDevice, oLink);
-            if (nReturnCode == ReturnCode.Exception)
+            oReturnCode = AddParamToXML(oSubDevice, oLink);
+            if (oReturnCode == ReturnCode.Exception)
             {
                 bErrorParam = true;
             }
-            else if (nReturnCode != ReturnCode.OK)
+            else if (oReturnCode != ReturnCode.OK)
             {
-                return nReturnCode;
+                return oReturnCode;
             }
 
             //--------------------
-            nReturnCode = AddDataloggerToXML(oSubDevice, bAll);
-            if (nReturnCode == ReturnCode.Exception)
+            oReturnCode = AddDataloggerToXML(oSubDevice, bAll);
+            if (oReturnCode == ReturnCode.Exception)
             {
                 bErrorParam = true;
             }
-            else if (nReturnCode != ReturnCode.OK)
+            else if (oReturnCode != ReturnCode.OK)
             {
-                return nReturnCode;
+                return oReturnCode;
             }
 
             //--------------------
-            nReturnCode = AddActualvaluesToXML(oSubDevice, bAll);
-            if (nReturnCode == ReturnCode.Exception)
+            oReturnCode = AddActualvaluesToXML(oSubDevice, bAll);
+            if (oReturnCode == ReturnCode.Exception)
             {
                 bErrorParam = true;
             }
-            else if (nReturnCode != ReturnCode.OK)
+            else if (oReturnCode != ReturnCode.OK)
             {
-                return nReturnCode;
+                return oReturnCode;
             }
 
             //--------------------
-            nReturnCode = AddChangeHistoryToXML(oSubDevice, bAll);
-            if (nReturnCode == ReturnCode.Exception)
+            oReturnCode = AddChangeHistoryToXML(oSubDevice, bAll);
+            if (oReturnCode == ReturnCode.Exception)
             {
                 bErrorParam = true;
             }
-            else if (nReturnCode != ReturnCode.OK)
+            else if (oReturnCode != ReturnCode.OK)
             {
-                return nReturnCode;
+                return oReturnCode;
             }
 
             //--------------------
-            nReturnCode = AddDiagramToXML(oSubDevice, bAll);
-            if (nReturnCode == ReturnCode.Exception)
+            oReturnCode = AddDiagramToXML(oSubDevice, bAll);
+            if (oReturnCode == ReturnCode.Exception)
             {
                 bErrorParam = true;
             }
-            else if (nReturnCode != ReturnCode.OK)
+            else if (oReturnCode != ReturnCode.OK)
             {
-                return nReturnCode;
+                return oReturnCode;
             }
 
             try
