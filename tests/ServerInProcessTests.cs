@@ -16,7 +16,7 @@ namespace ThyroTests
 {
     public class TelegramTests
     {
-        private static byte[] Reply(byte ucCB, byte[] aucData, byte ucInfo)
+        internal static byte[] Reply(byte ucCB, byte[] aucData, byte ucInfo)
         {
             byte[] aucFrame = new byte[] { 0xF0, 0, 0, ucCB, 0, (byte)aucData.Length }.Concat(aucData).Concat(new byte[] { ucInfo, 0, 0x0F }).ToArray();
             for (int i = 1; i < aucFrame.Length - 2; i++)
@@ -187,6 +187,46 @@ namespace ThyroTests
             Assert.Equal(ReturnCode.ComPort_IsOpen, oChannel.Open());
             Assert.NotEqual(ReturnCode.OK, oChannel.SendTelegram(new Telegram(FC.READ_DEVICE_NUMBER)).GetStatus());
             oChannel.Close();
+            oListener.Stop();
+        }
+
+        [Fact]
+        public void PortReadData_StructureEndingAfterAName_GivesNoDeviceNorSubDevice()
+        {
+            Server.s_ucNextTelegramm = 2;
+            // a device whose structure lists one group and ends right after its name, without the count byte
+            TcpListener oListener = new TcpListener(IPAddress.Parse("127.0.0.10"), 8552);
+            oListener.Start();
+            new Thread(() =>
+            {
+                using (TcpClient oDevice = oListener.AcceptTcpClient())
+                {
+                    NetworkStream oStream = oDevice.GetStream();
+                    Func<int, byte[]> Take = n =>
+                    {
+                        byte[] auc = new byte[n];
+                        for (int i = 0, nRead = 1; i < n && nRead > 0; i += nRead)
+                        {
+                            nRead = oStream.Read(auc, i, n - i);
+                        }
+                        return auc;
+                    };
+                    byte[] aucHead;
+                    while ((aucHead = Take(12))[0] == 0xF0)
+                    {
+                        Take((aucHead[10] << 8) + aucHead[11] + 2);
+                        byte[] aucData = new byte[aucHead[4] == (byte)FC.READ_FUNCTION_CODES ? 1 : aucHead[4] == (byte)FC.READ_STRUCTURE ? 17 : 16];
+                        aucData[0] = (byte)(aucHead[4] == (byte)FC.READ_STRUCTURE ? 1 : 0);
+                        byte[] aucReply = TelegramTests.Reply(aucHead[3], aucData, 0);
+                        oStream.Write(aucReply, 0, aucReply.Length);
+                    }
+                }
+            }) { IsBackground = true }.Start();
+            PortService oPort = new PortService(new PortInformation { m_oIPAddress = IPAddress.Parse("127.0.0.10"), m_strPortName = "127.0.0.10" });
+            oPort.Open();
+            Assert.Null(oPort.ReadDataDevice());
+            Assert.Null(oPort.ReadDataSubDevice(new Link("1_0")));
+            oPort.Close();
             oListener.Stop();
         }
 

@@ -223,7 +223,7 @@ namespace ThyroServiceLibrary.Data
         public override int GetHashCode()
         {
             return 
-                uc1GroupSubDeviceID << 8 + uc2SubDeviceInstance << 8 + uc3GroupParamAssemblyID +
+                (uc1GroupSubDeviceID << 8) + (uc2SubDeviceInstance << 8) + uc3GroupParamAssemblyID +
                 uc4ParamAssemblyInstance ^ uc5ParamID
                 ;
         }

@@ -171,6 +171,8 @@ namespace ThyroServiceLibrary.Distribution
                     Helper.AddServerDebugLogEntry(exc);
                 }
             }
+
+            Server.s_oPublisherList.Remove(this);
         }
 
         public void SetVersion(UInt32 unVersion)

@@ -97,6 +97,7 @@ namespace ThyroServiceLibrary.FirmwareFile
                 if (eReturn == ReturnCode.OK)
                 {
                     m_oStream.Position = 0;
+                    m_oStreamReader = new StreamReader(m_oStream);
                     m_aucData = new byte[m_lAddressEnd - m_lAddressStart + 1];
                     for (int i = 0; i < m_aucData.Length; i++)
                     {

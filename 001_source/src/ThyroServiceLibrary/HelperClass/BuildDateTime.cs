@@ -18,6 +18,7 @@ namespace ThyroServiceLibrary.HelperClass
 
         private static bool s_bReadDateTime = false;
         private static DateTime s_oBuildDateTime;
+        private static Assembly s_oAssembly;
 
         [StructLayout(LayoutKind.Sequential)]
         private struct _IMAGE_FILE_HEADER
@@ -54,9 +55,10 @@ namespace ThyroServiceLibrary.HelperClass
         /// @return Das Erzeugungsdatum des Assemblys.
         public static DateTime GetBuildDateTime(Assembly assembly)
         {
-            if (!s_bReadDateTime)
+            if (!s_bReadDateTime || s_oAssembly != assembly)
             {
                 s_oBuildDateTime = ReadBuildDateTime(assembly);
+                s_oAssembly = assembly;
                 s_bReadDateTime = true;
             }
             return s_oBuildDateTime;

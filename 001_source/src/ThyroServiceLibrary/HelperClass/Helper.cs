@@ -204,9 +204,8 @@ namespace ThyroServiceLibrary.HelperClass
                                 s_bCreateSource = true;
 				            }
 			            }
-                        else
+                        using (EventLog oEventLog = new EventLog())
                         {
-			                EventLog oEventLog = new EventLog();
 			                oEventLog.Source = strEventLogName;
 			                oEventLog.WriteEntry(strMessage, oEventLogEntryType, 0);
                         }
@@ -215,8 +214,10 @@ namespace ThyroServiceLibrary.HelperClass
 
                         WriteStringToLogFile(strMessage);
                     }
-                    catch
+                    catch (Exception oException)
                     {
+                        TraceWriteLine("Helper.NewEventLogEntry Exception: " + oException.Message);
+                        WriteStringToLogFile(strMessage);
                     }
                 };
                 Thread thread = new Thread(op_starter);

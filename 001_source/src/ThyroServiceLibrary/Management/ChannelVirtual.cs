@@ -104,6 +104,7 @@ namespace ThyroServiceLibrary.Management
                     {
                         Helper.AddServerDebugLogEntry(oException, null);
                     }
+                    m_oProcess.Dispose();
                     m_oProcess = null;
                 }
             }

@@ -269,7 +269,9 @@ namespace ThyroServiceLibrary.Management
             }
             foreach (Management.Model.ParamSetEntry oEntry in oDataLogger.listParamSetEntry)
             {
-                InformAddDataloggerEntry(strPortName, oLink, oEntry, oPublisher);
+                rc = InformAddDataloggerEntry(strPortName, oLink, oEntry, oPublisher);
+                if (rc != ReturnCode.OK)
+                    return rc;
             }
             return ReturnCode.OK;
         }
@@ -288,7 +290,9 @@ namespace ThyroServiceLibrary.Management
             }
             foreach (Management.Model.ParamSetEntry oEntry in oActualValues.listParamSetEntry)
             {
-                InformAddActualValuesEntry(strPortName, oLink, oEntry, oPublisher);
+                rc = InformAddActualValuesEntry(strPortName, oLink, oEntry, oPublisher);
+                if (rc != ReturnCode.OK)
+                    return rc;
             }
             return ReturnCode.OK;
         }

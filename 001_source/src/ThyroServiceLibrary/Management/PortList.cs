@@ -319,6 +319,7 @@ namespace ThyroServiceLibrary.Management
                 string[] astrPortBlock = MyRegistry.astrPortBlock;
                 string[] astrPortUse = MyRegistry.astrPortUse;
                 foreach (ManagementObject oMO in oManagementObjectCollection)
+                using (oMO)
                 {
                     PortInformation oPort = new PortInformation();
                     oPort.m_strManufacturer = oMO["Manufacturer"] as string;
@@ -382,7 +383,13 @@ namespace ThyroServiceLibrary.Management
             {
                 Helper.AddServerDebugLogEntry(oException);
                 // ManagementObjectEnumerator: Owner removed while collection is being enumerated. Call Reset() on you ManagementObjectCollection object to update enumerator.
-                oPortList = new List<PortInformation>();
+                // no list: CheckPortList keeps the open ports until the next check
+                throw;
+            }
+            finally
+            {
+                oManagementObjectCollection.Dispose();
+                oManagementObjectSearch.Dispose();
             }
             return oPortList;
         }

@@ -158,6 +158,10 @@ namespace ThyroServiceLibrary.Management
             catch (Exception oException)
             {
                 Helper.TraceWriteLine("BroadCastSend: " + oException.Message);
+                if (oBroadcastInfo.m_oSocket != null)
+                {
+                    oBroadcastInfo.m_oSocket.Close();
+                }
             }
         }
         private IPAddress GetBroadcastAddress(IPAddress address, IPAddress subnetMask)
@@ -193,7 +197,7 @@ namespace ThyroServiceLibrary.Management
                 {
                     foreach (BroadcastInfo oBroadcastInfoIter in m_oBroadcastInfoList)
                     {
-                        if (oBroadcastInfoIter.m_oIAsyncResult == result)
+                        if (oBroadcastInfoIter.m_oState == result.AsyncState)
                         {
                             StartEthernet(result, oBroadcastInfoIter); // hier wird neuer Port erzeugt !!!
                             oBroadcastInfo = oBroadcastInfoIter;

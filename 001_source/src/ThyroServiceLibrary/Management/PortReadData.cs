@@ -99,7 +99,7 @@ namespace ThyroServiceLibrary.Management
 			for (int i = 0; i < uc1NoOfValues; i++)
 			{
 				tn1 = tn1 + 16;
-				if (aucData.Length < tn1)
+				if (aucData.Length <= tn1)
 				{
 					return null;
 				}
@@ -219,7 +219,7 @@ namespace ThyroServiceLibrary.Management
 			for (i = 0; i < uc1NoOfValues; i++)
 			{
 				tn1 = tn1 + 16;
-				if (aucData.Length < tn1)
+				if (aucData.Length <= tn1)
 				{
 					TelegramLog.WriteError(m_strPortName,
 							"ReadDataSubDevice read struct wrong Data length\n");

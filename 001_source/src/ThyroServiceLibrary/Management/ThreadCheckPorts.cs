@@ -17,6 +17,7 @@ namespace ThyroServiceLibrary.Management
         private ManagementEventWatcher m_oWatcher;
         private bool m_bCheckPortList;
         private Queue m_oRemovePortQueue = new Queue();
+        private object m_oLockWatcher = new object();
         #endregion
 
         #region constructor
@@ -50,35 +51,48 @@ namespace ThyroServiceLibrary.Management
         #region public methods
         public void Dispose()
         {
-            Server.s_bContinue = false;
-            Stop();
-            m_oWatcher = null;
+            lock (m_oLockWatcher)
+            {
+                Server.s_bContinue = false;
+                Stop();
+                if (null != m_oWatcher)
+                {
+                    m_oWatcher.Dispose();
+                }
+                m_oWatcher = null;
+            }
         }
         private void Start()
         {
-            try
+            lock (m_oLockWatcher)
             {
-                Server.s_oPortList.CheckPortList();
-                m_oWatcher.Start();
-            }
-            catch (Exception ex)
-            {
-                Helper.AddServerDebugLogEntry(ex, null);
+                try
+                {
+                    Server.s_oPortList.CheckPortList();
+                    m_oWatcher.Start();
+                }
+                catch (Exception ex)
+                {
+                    Helper.AddServerDebugLogEntry(ex, null);
+                }
             }
         }
         private void Stop()
         {
-            try
+            lock (m_oLockWatcher)
             {
-                m_oWatcher.Stop();
-                Thread.Sleep(500);
-                Server.s_oPortList.CheckPortList();
-                Thread.Sleep(500);
-                TelegramLog.ClearAllPorts();
-            }
-            catch (Exception ex)
-            {
-                Helper.AddServerDebugLogEntry(ex, null);
+                try
+                {
+                    m_oWatcher.Stop();
+                    Thread.Sleep(500);
+                    Server.s_oPortList.CheckPortList();
+                    Thread.Sleep(500);
+                    TelegramLog.ClearAllPorts();
+                }
+                catch (Exception ex)
+                {
+                    Helper.AddServerDebugLogEntry(ex, null);
+                }
             }
         }
         public void AddRestorePort(string strPort)

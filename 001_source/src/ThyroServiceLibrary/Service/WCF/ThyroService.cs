@@ -223,7 +223,10 @@ namespace ThyroServiceLibrary.Service.WCF
                                 {
                                     m_oFileUpdate.SetUpdateState(ReturnCode.FirmwareUpdateIsRunning);
                                     m_oFileUpdate.SetDateTime();
-                                    m_listFileUpdate.Add(m_oFileUpdate);
+                                    lock (m_listFileUpdate)
+                                    {
+                                        m_listFileUpdate.Add(m_oFileUpdate);
+                                    }
                                 }
                                 else
                                 {
@@ -272,7 +275,10 @@ namespace ThyroServiceLibrary.Service.WCF
             }
 
             // Acknowledge to publisher
-            m_oPublisherWCF.CompleteInit();
+            if (null != m_oPublisherWCF)
+            {
+                m_oPublisherWCF.CompleteInit();
+            }
 
             return (uint)oRC;
         }
@@ -289,25 +295,30 @@ namespace ThyroServiceLibrary.Service.WCF
 
             try
             {
-                while (true == bFound)
+                lock (m_listFileUpdate)
                 {
-                    bFound = false;
-                    foreach (FileUpdate oFileUpdate in m_listFileUpdate)
+                    while (true == bFound)
                     {
-                        ReturnCode oRC = oFileUpdate.CheckStatus();
-                        if ((ReturnCode.FirmwareUpdateIsDone == oRC) || (ReturnCode.FirmwareError == oRC))
+                        bFound = false;
+                        foreach (FileUpdate oFileUpdate in m_listFileUpdate)
                         {
-                            // Send Message to ToolBox -> Inform about end of Update
-                            m_listFileUpdate.Remove(oFileUpdate);
-                            oFileUpdate.InformUpdateFirmware();
-                            bFound = true;
-                            break;
+                            ReturnCode oRC = oFileUpdate.CheckStatus();
+                            if ((ReturnCode.FirmwareUpdateIsDone == oRC) || (ReturnCode.FirmwareError == oRC))
+                            {
+                                // Send Message to ToolBox -> Inform about end of Update
+                                m_listFileUpdate.Remove(oFileUpdate);
+                                oFileUpdate.InformUpdateFirmware();
+                                bFound = true;
+                                break;
+                            }
                         }
                     }
                 }
             }
-            catch
-            { }
+            catch (Exception oException)
+            {
+                Helper.AddApplicationEventLogEntry("Exception Service.WCF: CheckStatus.\r\n" + oException.Message, EventLogEntryType.Error);
+            }
             return;
         }
         #endregion
