@@ -106,6 +106,7 @@ namespace ThyroTests
             // setpoint input 1 (10 V) reads 27000 of 32768 for 8 V; the temperature 26.5 °C for 25 °C
             Assert.Equal(ReturnCode.OK, Assert.Single(oAlignment.CalSetpoint(IO_Signal.SETPOINT_1_10V, 5, 0.5)));
             Assert.Equal(0.8f * 32768 / 27000, F(Read("0_0_81_0_6")), 4);
+            Assert.Equal(ReturnCode.IOSignalToHiAbsStart, Assert.Single(oAlignment.CalTemperature(IO_Signal.Temperature_1, 1, 0.1)));
             Assert.Equal(ReturnCode.OK, Assert.Single(oAlignment.CalTemperature(IO_Signal.Temperature_1, 3, 0.1)));
             Assert.Equal(-1.5f, F(Read("0_0_132_0_52")), 4);
             Assert.Equal(ReturnCode.IOSignalNotExist, Assert.Single(oAlignment.CalSetpoint(IO_Signal.Current_L1_R1, 5, 0.5)));

@@ -54,6 +54,8 @@ namespace ThyroTests
             ModelAccess oModelAccess = new ModelAccess();
             AddDevice("COM43", 100);
             string strFile = Path.Combine(Path.GetTempPath(), "thyro-" + Guid.NewGuid().ToString("N") + ".xml");
+            // the file's version is the library's build date, whatever assembly was asked before
+            Assert.NotEqual(ThyroWCFLibrary.HelperClass.BuildDateTime.GetBuildDateTime(typeof(Assert).Assembly), ThyroWCFLibrary.HelperClass.BuildDateTime.GetBuildDateTime(typeof(ModelAccess).Assembly));
             Assert.Equal(ReturnCode.OK, oModelAccess.SaveAs("COM43", new Link(), strFile));
             Assert.Equal(ReturnCode.OK, oModelAccess.LoadFile(strFile));
             Assert.Equal(LocationType.FILE, oModelAccess.GetLocation(strFile).oLocationType);

@@ -61,6 +61,17 @@ namespace ThyroTests
             Assert.Equal(2ul, oModelAccess.GetParam(PORT, new Link("1_0_1_0_1")).ulValue);
             Assert.True(oModelAccess.GetGroupParamAssembly(PORT, new Link("1_0_1")).ShowGroupParamAssembly());
 
+            // a full change history reports the entry it drops
+            Param oLimit = oModelAccess.GetParam(PORT, new Link("1_0_1_0_3"));
+            while (oSubDevice.oChangeHistory.listParamChangeEntry.Count < oSubDevice.oChangeHistory.unMaxEntry)
+            {
+                oSubDevice.AddChangeHistoryEntry(DateTime.Now, oLimit, oLimit);
+            }
+            int nRemoved = 0;
+            oSubDevice.oChangeHistory.ChangeHistoryChanged += (s, e) => nRemoved += ((ChangeHistory.ChangeHistoryEventArgs)e).info == "ChangeHistoryEntryRemoved" ? 1 : 0;
+            oSubDevice.AddChangeHistoryEntry(DateTime.Now, oLimit, oLimit);
+            Assert.Equal(1, nRemoved);
+
             // what the server sends before the callback is activated reaches the model on activation
             ThyroWCFLibrary.InternalAccess.ThyroCallBackThread oCallBack = new ThyroWCFLibrary.InternalAccess.ThyroCallBackThread();
             oCallBack.NewInfo(Info(InformationTyp.AddPort, "COM46", null, null));
@@ -69,6 +80,16 @@ namespace ThyroTests
             ClientServerTests.WaitUntil(() => oModelAccess.GetLocation("COM46") != null, 5);
             oCallBack.Stop();
             oSubscriber.NewInformation(Info(InformationTyp.RemovePort, "COM46", null, null));
+        }
+
+        [Fact]
+        public void Param_ConvertsTheGivenValue_AndChecksASignedPercentAgainstItsRange()
+        {
+            Param oText = new Param(new Proxy.InfoParam { ucParamID = 4, strSymbol = "TEXT", ulProperty = (2 << 8) | (25u << 13), ulValue = 7 }, new Link("1_0_1_0"));
+            Assert.Equal("5", oText.ValueToStringConverter(5ul));
+            Param oGain = new Param(new Proxy.InfoParam { ucParamID = 5, strSymbol = "GAIN", ulProperty = (6 << 8) | (22u << 13), ulMax = 0x8000 }, new Link("1_0_1_0"));
+            Assert.Equal(50f, oGain.StringToValueConverter("50", true));
+            Assert.Null(oGain.StringToValueConverter("40000", true));
         }
 
         [Fact]

@@ -200,6 +200,9 @@ namespace ThyroTests
             string strBroken = strHex + ".broken.hex";
             System.IO.File.WriteAllText(strBroken, System.IO.File.ReadAllText(strHex).Replace(":20", ":21"));
             Assert.Null(oModelAccess.GetFirmwareInfoFromHexFile(strBroken));
+            string strBom = strHex + ".bom.hex";
+            System.IO.File.WriteAllText(strBom, System.IO.File.ReadAllText(strHex), new System.Text.UTF8Encoding(true));
+            Assert.Equal(0x00010001u, oModelAccess.GetFirmwareInfoFromHexFile(strBom).unFirmwareID);
 
             Ok(Connect(oModelAccess));
             oModelAccess.DoOrder("", new Link(), OrderCode.ContinuousTelegramm);
@@ -207,7 +210,11 @@ namespace ThyroTests
             WaitUntil(() => oModelAccess.GetParam(PORT, new Link("1_0_1_0_8")) != null && oModelAccess.GetFirmware(PORT) != null);
             ConcurrentBag<byte> listProgress = new ConcurrentBag<byte>();
 
-            Ok(oModelAccess.UpdateFirmware(PORT, strHex));
+            string strBig = strHex + ".big.hex";
+            System.IO.File.WriteAllBytes(strBig, new byte[3000001]);
+            Assert.Equal(ReturnCode.ERROR, oModelAccess.UpdateFirmware(PORT, strBig));
+            System.IO.File.WriteAllBytes(strBig, new byte[1]);
+            Ok(oModelAccess.UpdateFirmware(PORT, strBom));
             ReturnCode rc = ReturnCode.UNKNOWN;
             for (int i = 0; i < 600 && rc != ReturnCode.FirmwareUpdateIsDone; i++)
             {

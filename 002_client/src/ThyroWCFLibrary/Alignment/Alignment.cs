@@ -32,16 +32,16 @@ namespace ThyroWCFLibrary.Alignment
         public ReturnCode GetSubDevices(IMeasureSignal oIMS, DeviceType oDeviceType = DeviceType.UNKNOWN)
         {
             ClearParam();
-            m_listAD.Clear();
-
-            if (oIMS == null)
-            {
-                return ReturnCode.IOSignalNoMeasureInterface;
-            }
-
-            // Alle oSubDevice
             lock (m_oLock)
             {
+                m_listAD.Clear();
+
+                if (oIMS == null)
+                {
+                    return ReturnCode.IOSignalNoMeasureInterface;
+                }
+
+                // Alle oSubDevice
                 List<Location> listLocationIn = AllData.m_oLocationList.listLocation;
                 foreach (Location oLocation in listLocationIn)
                 {
@@ -64,17 +64,17 @@ namespace ThyroWCFLibrary.Alignment
                         }
                     }
                 }
-            }
 
-            // Alignment -> Master oder Slave
-            if (oDeviceType != DeviceType.UNKNOWN)
-            {
-                for (int i = 0; i < m_listAD.Count; i++)
+                // Alignment -> Master oder Slave
+                if (oDeviceType != DeviceType.UNKNOWN)
                 {
-                    if (m_listAD[i].oDeviceType != oDeviceType)
+                    for (int i = 0; i < m_listAD.Count; i++)
                     {
-                        m_listAD.RemoveAt(i);
-                        i--;
+                        if (m_listAD[i].oDeviceType != oDeviceType)
+                        {
+                            m_listAD.RemoveAt(i);
+                            i--;
+                        }
                     }
                 }
             }

@@ -552,7 +552,7 @@ namespace ThyroWCFLibrary.Alignment
             rc = CheckToleranceAbs(fAV, fActualValue, dStartMaxAbs);
             if (Helper.IsError(rc))
             {
-                return ReturnCode.IOSignalToHiRelStart;
+                return ReturnCode.IOSignalToHiAbsStart;
             }
 
             fValue = (Single)(fAV - fActualValue);
@@ -562,6 +562,7 @@ namespace ThyroWCFLibrary.Alignment
             {
                 return rc;
             }
+            Thread.Sleep(iTimeWait);
 
             rc = GetAV(Signal, ref fAV);
             if (Helper.IsError(rc))
@@ -580,7 +581,7 @@ namespace ThyroWCFLibrary.Alignment
             rc = CheckToleranceAbs(fAV, fActualValue, dEndMaxAbs);
             if (Helper.IsError(rc))
             {
-                return ReturnCode.IOSignalToHiRelEnd;
+                return ReturnCode.IOSignalToHiAbsEnd;
             }
             return ReturnCode.OK;
         }

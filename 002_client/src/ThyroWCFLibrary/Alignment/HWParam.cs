@@ -83,7 +83,7 @@ namespace ThyroWCFLibrary.Alignment
             }
             foreach (Original oOriginal in listOriginal)
             {
-                ReturnCode rc = Alignment.s_oModelAccess.WriteParamLong(strLocation, oOriginal.oLink, oOriginal.ulValue);
+                ReturnCode rc = Alignment.s_oModelAccess.WriteParamLong(oOriginal.strLocation, oOriginal.oLink, oOriginal.ulValue);
                 if (rc.IsError())
                     return rc;
             }

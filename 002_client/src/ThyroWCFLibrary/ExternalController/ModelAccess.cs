@@ -883,7 +883,7 @@ namespace ThyroWCFLibrary.ExternalController
 
                                 break;
                             default:
-                                Helper.AddApplicationEventLogEntry("type write: " + oTypeCode.ToString(), EventLogEntryType.SuccessAudit);
+                                Helper.AddApplicationEventLogEntry("type write: " + oTypeCode.ToString(), EventLogEntryType.Error);
                                     return null;
                             }
                         }
@@ -891,7 +891,7 @@ namespace ThyroWCFLibrary.ExternalController
             }
             catch
             {
-                Helper.AddApplicationEventLogEntry("excettion write:", EventLogEntryType.SuccessAudit);
+                Helper.AddApplicationEventLogEntry("excettion write:", EventLogEntryType.Error);
                 return null;
             }
 

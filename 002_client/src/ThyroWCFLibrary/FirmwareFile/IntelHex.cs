@@ -119,6 +119,7 @@ namespace ThyroWCFLibrary.FirmwareFile
                 {
                     // allocate buffer
                     this.m_oStream.Position = 0;
+                    this.m_oStreamReader = new StreamReader(m_oStream);
                     m_aucData = new byte[m_lAddressEnd - m_lAddressStart + 1];
 
                     // fill buffer with 0xff

@@ -71,6 +71,7 @@ namespace ThyroWCFLibrary.FirmwareFile
             ReturnCode oRC = OpenFile();
             if ((oRC == ReturnCode.OK) && (m_oStream.Length > 3000000L))
             {
+                CloseFile();
                 return ReturnCode.ERROR;
             }
             if (oRC == ReturnCode.OK)

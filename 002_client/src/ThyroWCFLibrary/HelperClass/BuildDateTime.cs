@@ -13,6 +13,8 @@ namespace ThyroWCFLibrary.HelperClass
 
 		static DateTime s_oBuildDateTime;
 
+		static Assembly s_oAssembly;
+
 		static bool s_bReadDateTime = false;
 
 		//***********
@@ -53,9 +55,10 @@ namespace ThyroWCFLibrary.HelperClass
 		public static DateTime 
 		GetBuildDateTime(Assembly assembly)
 		{
-			if (s_bReadDateTime == false)
+			if (s_bReadDateTime == false || s_oAssembly != assembly)
 			{
 				s_oBuildDateTime	= ReadBuildDateTime(assembly);
+				s_oAssembly	= assembly;
 				s_bReadDateTime	= true;
 			}
 			return s_oBuildDateTime;

@@ -140,7 +140,7 @@ namespace ThyroWCFLibrary.HelperClass
                         SubDevice oSubDevice = AllData.m_oLocationList.GetSubDevice(strLocation, oLink);
                         if (oSubDevice == null)
                         {
-                            s_listTransmitToError.Add(new TransmitToError(ReturnCode.UNKNOWN, new Link(), "", ""));
+                            s_listTransmitToError.Add(new TransmitToError(ReturnCode.Unknown_SubDevice, new Link(), "", ""));
                             return ReturnCode.Unknown_SubDevice;
                         }
                         return CheckTransmitToSD((SubDevice)s_oObject, oSubDevice);

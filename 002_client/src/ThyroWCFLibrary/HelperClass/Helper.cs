@@ -190,9 +190,8 @@ namespace ThyroWCFLibrary.HelperClass
                                 s_bCreateSource = true;
                             }
                         }
-                        else
+                        using (EventLog eventLog = new EventLog { Source = strSource })
                         {
-                            EventLog eventLog = new EventLog { Source = strSource };
                             eventLog.WriteEntry(strMessage, oEventLogEntryType, 0);
                         }
                     }

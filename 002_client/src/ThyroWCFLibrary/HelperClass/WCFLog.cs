@@ -12,6 +12,7 @@ namespace ThyroWCFLibrary.HelperClass
         {
             public WCFLogFile(string strPort)
             {
+                m_strPort = strPort;
             }
             public string m_strPort = null;
             public string m_strLogFile = null;
@@ -249,8 +250,9 @@ namespace ThyroWCFLibrary.HelperClass
                         }
                         sw.Write(strWriteLine);
                     }
-                    catch
+                    catch (Exception e)
                     {
+                        Console.WriteLine("WCFLogFile " + e.Message);
                     }
                 }
 

@@ -131,9 +131,9 @@ namespace ThyroWCFLibrary.InternalAccess
             lock (m_oLock)
             {
                 Helper.ConsoleWriteLine("Connection.DoDispose");
-                if (m_oClient != null)
+                if (m_oThyroCallBack != null)
                 {
-                    if (m_oChannelFactory.State != CommunicationState.Closed)
+                    if (m_oChannelFactory != null && m_oChannelFactory.State != CommunicationState.Closed)
                     {
                         try
                         {
@@ -144,7 +144,7 @@ namespace ThyroWCFLibrary.InternalAccess
                             Helper.ConsoleWriteLine("Exception Connection.DoDispose: " + e.Message);
                         }
                     }
-                    if (m_oChannelFactory.State != CommunicationState.Closed)
+                    if (m_oChannelFactory != null && m_oChannelFactory.State != CommunicationState.Closed)
                     {
                         try
                         {

@@ -115,12 +115,8 @@ namespace ThyroWCFLibrary.Model
         {
           Helper.ConsoleWriteLine("Exception ChangeHistory.AddEntry: " + ex.Message);
         }
-        if (m_listParamChangeEntry.Count > MAX_ENTRY)
-        {
-          m_listParamChangeEntry.RemoveAt(0);
-        }
         ParamChangeEntry oEntryOldest = m_listParamChangeEntry.First();
-        while (m_listParamChangeEntry.Count > 32 && oDateTime.Subtract(oEntryOldest.oDateTime).Days >= 1)
+        while (m_listParamChangeEntry.Count > MAX_ENTRY || (m_listParamChangeEntry.Count > 32 && oDateTime.Subtract(oEntryOldest.oDateTime).Days >= 1))
         {
           try
           {

@@ -246,7 +246,7 @@ namespace ThyroWCFLibrary.Model
         public override int GetHashCode()
         {
             return 
-                uc1GroupSubDeviceID << 8 + uc2SubDeviceInstance << 8 + uc3GroupParamAssemblyID +
+                (uc1GroupSubDeviceID << 8) + (uc2SubDeviceInstance << 8) + uc3GroupParamAssemblyID +
                 uc4ParamAssemblyInstance ^ uc5ParamID
                 ;
         }

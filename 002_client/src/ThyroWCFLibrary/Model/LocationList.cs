@@ -185,10 +185,10 @@ namespace ThyroWCFLibrary.Model
         /// <param name="m_strLocation">FilePath, Location, Portname.</param>
         internal void AddLocation(string m_strLocation)
         {
-            Location oLocation = GetLocation(m_strLocation);
-            if (oLocation == null)
+            lock (m_listLocation)
             {
-                lock (m_listLocation)
+                Location oLocation = GetLocation(m_strLocation);
+                if (oLocation == null)
                 {
                     m_listLocation.Add(new Location(m_strLocation));
                 }

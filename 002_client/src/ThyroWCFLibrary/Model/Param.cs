@@ -174,8 +174,8 @@ namespace ThyroWCFLibrary.Model
                             }
                             else
                             {
-                                if (GetObject(ulValue) != null)
-                                    return GetObject(ulValue).ToString();
+                                if (myUsedObject != null)
+                                    return myUsedObject.ToString();
                                 else
                                     return "";
                             }
@@ -302,7 +302,7 @@ namespace ThyroWCFLibrary.Model
                                 if (MinMaxValidation)
                                 {
                                     float myNumberToCheck = float.Parse(myValueString);
-                                    if ((myNumberToCheck >= (float)GetMin()) && (myNumberToCheck <= (float)GetMax()))
+                                    if ((myNumberToCheck >= Convert.ToSingle(GetMin())) && (myNumberToCheck <= Convert.ToSingle(GetMax())))
                                         return myNumberToCheck;
                                     else
                                         return null;

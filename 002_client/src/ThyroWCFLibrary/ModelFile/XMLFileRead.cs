@@ -72,11 +72,14 @@ namespace ThyroWCFLibrary.ModelFile
                         Helper.ConsoleWriteLine("Exception XMLFileRead.ReadDeviceFromXML: " + ex.Message);
                         return ReturnCode.Exception;
                     }
+                    // read only: the device is read from this stream
+                    Helper.ConsoleWriteLine("Exception XMLFileRead.ReadDeviceFromXML: " + e.Message);
+                }
+                else
+                {
                     Helper.ConsoleWriteLine("Exception XMLFileRead.ReadDeviceFromXML: " + e.Message);
                     return ReturnCode.Exception;
                 }
-                Helper.ConsoleWriteLine("Exception XMLFileRead.ReadDeviceFromXML: " + e.Message);
-                return ReturnCode.Exception;
             }
             ReadXML(oFileStream, "");
 
@@ -622,8 +625,9 @@ namespace ThyroWCFLibrary.ModelFile
                                         oInfoParam.ulMax = StringToValue(oXAttributes.First().Value, oProperty, true);
                                     }
                                 }
-                                catch
+                                catch (System.Exception eNew)
                                 {
+                                    throw new System.Exception("ChangeHistory-New value: " + eNew.Message);
                                 }
                                 Param oParamNew = new Param(oInfoParam, oLinkParam);
                                 DateTime dt = StringToDateTime(strTime);
@@ -883,7 +887,10 @@ namespace ThyroWCFLibrary.ModelFile
                 {
                     ulValue[i] = StringToValue(strVal, listParam[i].oProperty);
                 }
-                catch { }
+                catch (System.Exception e)
+                {
+                    throw new System.Exception("Entry value " + strVal + ": " + e.Message);
+                }
                 i++;
             }
             oInfoParamValueList.aulValue = ulValue;
@@ -1060,12 +1067,12 @@ namespace ThyroWCFLibrary.ModelFile
             {
                 return 0;
             }
-            Char cValue = cArray[0];
+            Char cValue = cArray[nPos];
             if (cValue >= 255)
             {
                 cValue = '_';
             }
-            return (UInt64)(cValue) << nPos;
+            return (UInt64)(cValue) << (8 * nPos);
         }
 
         #endregion  //Private Methods
