@@ -17,7 +17,6 @@ namespace ThyroServiceLibrary.Management
           internal int m_nPortReceive;
           internal IPAddress m_oIP;
           internal IPAddress m_oSubnetMask;
-          internal IAsyncResult m_oIAsyncResult;
           internal byte[] m_aucBuffer = new byte[1024];
           internal Object m_oState = new Object();
           internal DateTime oDateTime;
@@ -153,7 +152,7 @@ namespace ThyroServiceLibrary.Management
                     oBroadcastInfo.oDateTime = DateTime.Now;
                     m_oBroadcastInfoList.Add(oBroadcastInfo);
                 }
-                oBroadcastInfo.m_oIAsyncResult = oBroadcastInfo.m_oSocket.BeginReceiveFrom(oBroadcastInfo.m_aucBuffer, 0, oBroadcastInfo.m_aucBuffer.Length, SocketFlags.None, ref oBroadcastInfo.m_oBindEndPoint, new AsyncCallback(MessageReceivedCallback), oBroadcastInfo.m_oState);
+                oBroadcastInfo.m_oSocket.BeginReceiveFrom(oBroadcastInfo.m_aucBuffer, 0, oBroadcastInfo.m_aucBuffer.Length, SocketFlags.None, ref oBroadcastInfo.m_oBindEndPoint, new AsyncCallback(MessageReceivedCallback), oBroadcastInfo.m_oState);
             }
             catch (Exception oException)
             {
@@ -205,7 +204,7 @@ namespace ThyroServiceLibrary.Management
                     }
                     if (oBroadcastInfo != null)
                     {
-                        oBroadcastInfo.m_oIAsyncResult = oBroadcastInfo.m_oSocket.BeginReceiveFrom(oBroadcastInfo.m_aucBuffer, 0, oBroadcastInfo.m_aucBuffer.Length, SocketFlags.None, ref oBroadcastInfo.m_oBindEndPoint, new AsyncCallback(MessageReceivedCallback), oBroadcastInfo.m_oState);
+                        oBroadcastInfo.m_oSocket.BeginReceiveFrom(oBroadcastInfo.m_aucBuffer, 0, oBroadcastInfo.m_aucBuffer.Length, SocketFlags.None, ref oBroadcastInfo.m_oBindEndPoint, new AsyncCallback(MessageReceivedCallback), oBroadcastInfo.m_oState);
                     }
                 }
             }

@@ -174,10 +174,7 @@ namespace ThyroWCFLibrary.Model
                             }
                             else
                             {
-                                if (myUsedObject != null)
-                                    return myUsedObject.ToString();
-                                else
-                                    return "";
+                                return myUsedObject.ToString();
                             }
                         }
                     default:
